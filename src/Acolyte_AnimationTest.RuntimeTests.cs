@@ -141,7 +141,7 @@ namespace AcolyteAnimationTest
                 return;
             }
             // Runs every tick of the stab so the trail keeps following the current facing, while
-            // the sound plays only once.
+            // the sound and the blade-tip slash play only once.
             if (frames.Active(0, age))
             {
                 if (!stabSound)
@@ -149,7 +149,11 @@ namespace AcolyteAnimationTest
                     stabSound = true;
                     Safe(delegate { Sound(t.AttackSound); }, "Lunge stab sound");
                 }
-                stabSlashShown = true;
+                if (!stabSlashShown)
+                {
+                    stabSlashShown = true;
+                    Safe(StabSlash, "Lunge stab slash VFX");
+                }
                 Safe(UpdateBodyVfx, "Lunge stab VFX");
             }
             else if (trail)

@@ -165,7 +165,7 @@ namespace AcolyteAnimationTest
             // Only void methods are accepted. The prefix and postfix signatures here assume a void
             // original.
             var m = AccessTools.DeclaredMethod(t, name, args); if (m == null || m.ReturnType != typeof(void)) throw new MissingMethodException(t.FullName, name);
-            harmony.Patch(m, prefix == null ? null : new HarmonyMethod(typeof(Plugin), prefix), postfix == null ? null : new HarmonyMethod(typeof(Plugin), postfix), null, null, null);
+            harmony.Patch(m, prefix == null ? null : new HarmonyMethod(typeof(Plugin), prefix), postfix == null ? null : new HarmonyMethod(typeof(Plugin), postfix), null, null);
         }
         /// <summary>
         /// A throw anywhere in the main try unpatches, disposes the rebalance and disables the
@@ -335,7 +335,7 @@ namespace AcolyteAnimationTest
                 inHitPause = Field(typeof(BaseBladeCombo), "inHitPause", typeof(bool));
                 nextState = Field(typeof(EntityStateMachine), "nextState", typeof(EntityState));
                 // Harmony is created only after all reflection lookups pass. An earlier failure
-                // leaves harmony null, and the catch's UnpatchSelf is skipped.
+                // leaves harmony null, and the catch's UnpatchAll is skipped.
                 harmony = new Harmony(Guid);
                 rebalance = new AcolyteRebalance.Plugin();
                 rebalance.Initialize(Logger, harmony);
@@ -367,7 +367,7 @@ namespace AcolyteAnimationTest
             catch (Exception exception)
             {
                 Logger.LogError(exception);
-                harmony?.UnpatchSelf(); rebalance?.Dispose();
+                harmony?.UnpatchAll(harmony.Id); rebalance?.Dispose();
                 enabled = false;
             }
         }
@@ -1383,7 +1383,7 @@ namespace AcolyteAnimationTest
             ContentManager.collectContentPackProviders -= AddContent;
             CharacterBody.onBodyDestroyGlobal -= BodyRemoved; UnityEngine.SceneManagement.SceneManager.activeSceneChanged -= SceneChanged;
             // Unpatched before Clear, so no patched callback re-enters while teardown runs.
-            harmony?.UnpatchSelf(); rebalance?.Dispose(); Clear(); nativeAudio?.Dispose(); DisposeLingering(); nativeVfx?.Dispose();
+            harmony?.UnpatchAll(harmony.Id); rebalance?.Dispose(); Clear(); nativeAudio?.Dispose(); DisposeLingering(); nativeVfx?.Dispose();
             if (bundle) bundle.Unload(true);
             if (sprintBundle) sprintBundle.Unload(true);
             if (utilityBundle) utilityBundle.Unload(true);
@@ -2252,7 +2252,7 @@ namespace AcolyteAnimationTest
                 switch (cancel)
                 {
                     case UtilityCancel.Sacrifice:
-                        if (p.utilityInput.SacrificeLate) p.utilityInput.LateTried = true;
+                        if (p.utilityInput.SacrificeLate && !p.utilityInput.LateTried) p.utilityInput.LateTried = true;
                         else p.utilityInput.EarlyTried = true;
                         p.SacrificeFromUtility(state.Kind,
                             "Sacrifice, frame " + UtilityTiming.Frame(state.Frames.Cancel).ToString("0") + "+");

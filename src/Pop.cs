@@ -103,6 +103,55 @@ namespace AcolyteAnimationTest
             }
         }
 
+        /// <summary>Bursts every live tagged enemy once, then heals, rewards and starts the flurry.</summary>
+        public void Pop()
+        {
+            // Server only, and once: popped is set first so nothing is tagged or popped again.
+            if (disposed || popped) return; popped = true;
+            if (!NetworkServer.active || !attacker || !attacker.healthComponent || !attacker.healthComponent.alive) return;
+            List<RoR2.HurtBox> live = tagged.FindAll(h => DashStrike.Enemy(attacker, h));
+            float coefficient = PopMath.Coefficient(live.Count, AcolyteRebalance.Settings.DashBurstCoefficient);
+            bool echo = EchoRule.InEcho(attacker);
+            FlurryContext ctx = new FlurryContext(attacker, assets, attackSpeed, Tuning, log, startFlurry, Nkuhana.Any(attacker), echo) { FinalBurst = FinalBurst, Pink = Nkuhana.Pink(attacker) };
+            foreach (RoR2.HurtBox hurt in live)
+            {
+                // Checked again, as an earlier pop's on-hit effects may have killed it. The expunge
+                // decision is taken before damage, as in ClawCombat.Hit, so Expunged counts decisions.
+                if (!DashStrike.Enemy(attacker, hurt)) continue;
+                HealthComponent health = hurt.healthComponent; RoR2.CharacterBody body = health.body; Vector3 point;
+                bool expunge = NoGrace.Expunge(body); if (expunge) Expunged++;
+                if (!DashStrike.Hit(attacker, hurt, coefficient, PopMath.PopProc, expunge ? DamageType.BypassBlock : DamageType.Generic, out point)) continue;
+                Popped++; if (body) PoppedBodies.Add(body);
+                try { if (popImpact != null) popImpact(point); } catch (Exception exception) { if (log != null) log("DASH_POP vfx: " + exception.Message); }
+                try { RoR2.Util.PlaySound(DashAssets.PopHarvesterSound, attacker.gameObject); RoR2.Util.PlaySound(DashAssets.PopSacrificeSound, attacker.gameObject); } catch { }
+                AcolyteNet.Broadcast(AcolyteNet.FxPopSounds, attacker.gameObject, Vector3.zero, Quaternion.identity, 0f);
+                // Healing is blocked on every pop in 2.0.2 Mode, otherwise on the expunged ones.
+                if ((Plugin.Classic202 || expunge) && body && health && health.alive) body.AddTimedBuff(RoR2.RoR2Content.Buffs.HealingDisabled, PopMath.HealingDisabledSeconds);
+                if (!health || !health.alive) popKills.Add(point);
+                if (echo)
+                {
+                    // The delegate captures copies, so the echo still lands after Dispose.
+                    RoR2.CharacterBody eA = attacker; RoR2.HurtBox eH = hurt; float eC = coefficient * EchoRule.DamageFraction; Action<Vector3> eI = EchoImpact; Action<string> eL = log;
+                    DelayedStrikes.Schedule(EchoRule.Delay(attackSpeed), () => EchoPop(eA, eH, eC, ctx, eI, eL));
+                }
+            }
+            SingleTarget = live.Count == 1;
+            if (SingleTarget) ctx.Start(live[0]);
+            // With N'kuhana a pop kill passes a flurry on to the nearest other enemy.
+            foreach (Vector3 kill in popKills) ctx.Spread(kill, null);
+            // The fraction is of the recoverable pool, so its cap of 1 spends all of it. As in
+            // FavorLifestealOrb the heal never exceeds the pool or the missing health.
+            HealthComponent self = attacker.healthComponent; float heal = 0f;
+            if (Popped > 0 && self && self.alive)
+            {
+                heal = Mathf.Min(new[] { self.regainableHealth * PopMath.HealFraction(Popped, Expunged > 0), self.regainableHealth, self.missingHealth });
+                if (heal > 0f) { self.SpendRegainableHealthServer(heal); ProcChainMask mask = new ProcChainMask(); mask.AddProc(ProcType.HealPack); self.Heal(heal, mask, true); }
+            }
+            if (reward.TryAward(attacker, DealtDamage) && log != null) log("CONVICTION dash pop dealt damage");
+            if (log != null) log("DASH_POP tags=" + tagged.Count + " live=" + live.Count + " coefficient=" + coefficient + " popped=" + Popped + " expunged=" + Expunged
+                + " kills=" + popKills.Count + " single=" + SingleTarget + " echo=" + echo + " heal=" + heal);
+        }
+
         private static void EchoPop(RoR2.CharacterBody attacker, RoR2.HurtBox hurt, float coefficient, FlurryContext ctx, Action<Vector3> impact, Action<string> log)
         {
             // Server only.

@@ -1,0 +1,11 @@
+// Stand-in for BepInEx.Logging.ILogListener (the BepInEx loader is not available here).
+namespace BepInEx.Logging
+{
+    /// <summary>
+    /// Receives every message of every source in Logger.Sources once it is in Logger.Listeners.
+    /// </summary>
+    public interface ILogListener
+    {
+        void LogEvent(object sender, LogEventArgs eventArgs);
+    }
+}

@@ -1,0 +1,15 @@
+// Stand-in for BepInEx.Logging.ILogSource (the BepInEx loader is not available here).
+using System;
+
+namespace BepInEx.Logging
+{
+    /// <summary>
+    /// Something that raises log messages under a name.
+    /// </summary>
+    public interface ILogSource
+    {
+        string SourceName { get; }
+
+        event EventHandler<LogEventArgs> LogEvent;
+    }
+}

@@ -1,0 +1,54 @@
+// Stand-in for Unity's UnityEngine.Networking.NetworkClient (the engine is not available here).
+using System.Collections.Generic;
+
+namespace UnityEngine.Networking
+{
+    // A client of the in-process NetworkServer. NetworkClient.active is true while at least one
+    // client is connected.
+    public class NetworkClient
+    {
+        private static readonly List<NetworkClient> s_Clients = new List<NetworkClient>();
+
+        internal readonly Dictionary<short, NetworkMessageDelegate> handlers = new Dictionary<short, NetworkMessageDelegate>();
+        private NetworkConnection m_Connection;
+
+        public static bool active => s_Clients.Count > 0;
+
+        public static List<NetworkClient> allClients => s_Clients;
+
+        public NetworkConnection connection => m_Connection;
+
+        public bool isConnected => m_Connection != null && m_Connection.isConnected;
+
+        public void RegisterHandler(short msgType, NetworkMessageDelegate handler)
+        {
+            handlers[msgType] = handler;
+        }
+
+        public void Connect(string serverIp, int serverPort)
+        {
+            Link(serverPort, false);
+        }
+
+        internal bool Link(int serverPort, bool local)
+        {
+            if (isConnected) Disconnect();
+            m_Connection = NetworkServer.Accept(this, serverPort, local);
+            if (m_Connection == null) return false;
+            if (!s_Clients.Contains(this)) s_Clients.Add(this);
+            return true;
+        }
+
+        public void Disconnect()
+        {
+            var conn = m_Connection;
+            if (conn != null)
+            {
+                if (ReferenceEquals(ClientScene.readyConnection, conn)) ClientScene.ClearReady();
+                NetworkServer.Drop(conn.peer);
+                conn.Unlink();
+            }
+            s_Clients.Remove(this);
+        }
+    }
+}

@@ -1,0 +1,5 @@
+// Stand-in for UnityEngine.Events.UnityAction (Unity is not available here).
+namespace UnityEngine.Events
+{
+    public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
+}

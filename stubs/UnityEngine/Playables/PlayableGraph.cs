@@ -1,0 +1,66 @@
+// Stand-in for UnityEngine.Playables.PlayableGraph (Unity is not available here).
+using System.Collections.Generic;
+
+namespace UnityEngine.Playables
+{
+    public struct PlayableGraph
+    {
+        internal sealed class Data
+        {
+            public string name;
+            public bool valid = true;
+            public bool playing;
+            public DirectorUpdateMode updateMode = DirectorUpdateMode.GameTime;
+            public readonly List<PlayableHandle.Data> playables = new List<PlayableHandle.Data>();
+        }
+
+        private static readonly List<Data> liveGraphs = new List<Data>();
+
+        internal Data data;
+
+        public static PlayableGraph Create(string name)
+        {
+            var d = new Data { name = name };
+            liveGraphs.Add(d);
+            return new PlayableGraph { data = d };
+        }
+
+        public bool IsValid() => data != null && data.valid;
+
+        public void SetTimeUpdateMode(DirectorUpdateMode value)
+        {
+            if (IsValid()) data.updateMode = value;
+        }
+
+        public void Play()
+        {
+            if (IsValid()) data.playing = true;
+        }
+
+        // Advances every playable of the graph by deltaTime times its speed.
+        public void Evaluate(float deltaTime)
+        {
+            if (!IsValid()) return;
+            foreach (var p in data.playables)
+                p.time += deltaTime * p.speed;
+        }
+
+        public void Destroy()
+        {
+            if (data == null) return;
+            data.valid = false;
+            data.playing = false;
+            foreach (var p in data.playables) p.valid = false;
+            data.playables.Clear();
+            liveGraphs.Remove(data);
+        }
+
+        // Called by the engine loop: playing graphs that are not in manual mode follow game time.
+        internal static void TickAll(float deltaTime)
+        {
+            foreach (var d in liveGraphs.ToArray())
+                if (d.valid && d.playing && d.updateMode != DirectorUpdateMode.Manual)
+                    new PlayableGraph { data = d }.Evaluate(deltaTime);
+        }
+    }
+}

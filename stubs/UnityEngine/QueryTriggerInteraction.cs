@@ -1,0 +1,10 @@
+// Stand-in for UnityEngine.QueryTriggerInteraction (Unity is not available here).
+namespace UnityEngine
+{
+    public enum QueryTriggerInteraction
+    {
+        UseGlobal = 0,
+        Ignore = 1,
+        Collide = 2
+    }
+}

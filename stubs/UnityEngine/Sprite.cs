@@ -1,0 +1,7 @@
+// Stand-in for UnityEngine.Sprite (Unity is not available here).
+namespace UnityEngine
+{
+    public sealed class Sprite : Object
+    {
+    }
+}
