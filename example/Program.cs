@@ -53,11 +53,15 @@ namespace Example
             switch (w[0])
             {
                 case "set": Set(text.Substring(4)); break;
-                case "load": Load(); break;
+                case "load": Load(w.Length > 1 && w[1] == "late"); break;
                 case "spawn": Spawn(w); break;
                 case "give": game.Give(Body(w[1]), w[2], w.Length > 3 ? int.Parse(w[3]) : 1); break;
-                case "buff": game.Buff(Body(w[1]), w[2], w.Length > 3 ? float.Parse(w[3]) : 0f); break;
-                case "damage": game.Damage(Body(w[1]), float.Parse(w[2])); break;
+                case "buff": Buff(w); break;
+                case "echo": game.EchoForm(Body(w[1]), w[2] == "on"); break;
+                case "terrain": game.Terrain(Vec(w, 1), Vec(w, 4)); break;
+                case "souls": game.Souls(Body(w[1]), int.Parse(w[2])); break;
+                case "damage": Console.WriteLine("> hit on " + w[1] + (game.Damage(Body(w[1]), float.Parse(w[2])) ? " rejected" : " taken")); break;
+                case "skill": game.ChooseSkill(Body(w[1]), w[2], w[3]); break;
                 case "aim": aim = Vec(w, 1); break;
                 case "move": move = Vec(w, 1); break;
                 case "press": pressed.Add(w[1]); break;
@@ -96,10 +100,12 @@ namespace Example
             File.WriteAllLines(cfg, lines);
         }
 
-        /// <summary>The loader's part, then the game's content loading.</summary>
-        static void Load()
+        /// <summary>The loader's part, then the game's content loading (the other way round for "load late").</summary>
+        static void Load(bool late)
         {
             string folder = AppContext.BaseDirectory;
+            // "load late": the game has loaded its content before the loader starts the plug-in.
+            if (late) { game = new Game(Path.Combine(folder, "game")); game.LoadContent(); }
             Assembly assembly = Assembly.LoadFrom(Path.Combine(folder, "AcolyteRebalance.dll"));
             Type type = assembly.GetTypes().First(t => typeof(BaseUnityPlugin).IsAssignableFrom(t)
                 && t.GetCustomAttribute<BepInPlugin>() != null);
@@ -109,6 +115,7 @@ namespace Example
             plugin = (BaseUnityPlugin)manager.AddComponent(type);
             Console.WriteLine("> plug-in " + plugin.Info.Metadata.Name + " enabled=" + plugin.enabled
                 + " patched methods=" + PatchedMethods());
+            if (late) return;
             game = new Game(Path.Combine(folder, "game"));
             game.LoadContent();
         }
@@ -137,13 +144,26 @@ namespace Example
             }
         }
 
+        /// <summary>"buff BODY BUFF [SECONDS]": the buff's name may have spaces ("No Grace").</summary>
+        static void Buff(string[] w)
+        {
+            bool timed = w.Length > 3 && float.TryParse(w[w.Length - 1], out _);
+            string name = string.Join(" ", w, 2, w.Length - (timed ? 3 : 2));
+            game.Buff(Body(w[1]), name, timed ? float.Parse(w[w.Length - 1]) : 0f);
+        }
+
         static void Print(string[] w)
         {
             switch (w[1])
             {
                 case "string": Console.WriteLine(w[2] + " = " + game.Localized(w[2])); break;
+                case "skill": Console.WriteLine(game.DescribeSkill(w[2])); break;
+                case "config": Console.WriteLine(File.ReadAllText(plugin.Config.ConfigFilePath)); break;
+                case "catalog": Console.WriteLine(game.Catalog(plugin.GetType().Assembly)); break;
                 case "sounds": Console.WriteLine("sounds: " + string.Join(", ", AkSoundEngine.postedEvents)); AkSoundEngine.postedEvents.Clear(); break;
                 case "effects": Console.WriteLine("effects: " + game.Effects()); break;
+                case "model": Console.WriteLine(game.DescribeModel(Body(w[2]))); break;
+                case "hits": Console.WriteLine("hits: " + game.Hits()); break;
                 case "plugin": Console.WriteLine("plug-in enabled=" + (plugin && plugin.enabled) + " patched methods=" + PatchedMethods()); break;
                 default: Console.WriteLine(game.Describe(w[1], Body(w[1]))); break;
             }

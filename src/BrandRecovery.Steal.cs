@@ -10,7 +10,8 @@ namespace AcolyteAnimationTest
         /// The four skill slots: Primary, Secondary, Utility and Special. Damage with any other
         /// source (items, equipment, hazards, damage over time) is not skill damage.
         /// </summary>
-        const DamageSource SkillSources = (DamageSource)15;
+        const DamageSource SkillSources = DamageSource.Primary | DamageSource.Secondary
+            | DamageSource.Utility | DamageSource.Special;
 
         /// <summary>
         /// Server side, from Dealt. The Brand's share is sent on top of the passive's own

@@ -1,19 +1,23 @@
 // Stand-in for the game's RoR2.AcolyteBodySwapController (the game is not available here).
 using System.Runtime.CompilerServices;
+using RoR2.Skills;
 using UnityEngine;
 
 namespace RoR2
 {
     /// <summary>
     /// Swaps the Acolyte between her own form and the Anima Harvester (reaper) form: the
-    /// visible model and the base armour change with the form.
+    /// visible model, the base armour and the skills in her slots change with the form.
     /// </summary>
     public class AcolyteBodySwapController : MonoBehaviour
     {
         public GameObject acolyteModel;
 
+        /// <summary>The reaper form's skills; its special acts on the "Backpack" machine.</summary>
+        public SkillDef reaperPrimarySkill, reaperUtilitySkill, reaperSpecialSkill;
+
         /// <summary>Base armour of the reaper form.</summary>
-        private float baseArmor = 60f;
+        private float baseArmor = 40f;
 
         private CharacterBody body;
         private float acolyteBaseArmor;
@@ -45,7 +49,21 @@ namespace RoR2
             if (acolyteModel) acolyteModel.SetActive(!toReaperForm);
             if (!body) return;
             body.baseArmor = toReaperForm ? baseArmor : acolyteBaseArmor;
+            SkillLocator skills = body.skillLocator;
+            if (skills)
+            {
+                Override(skills.primary, toReaperForm ? reaperPrimarySkill : null, null);
+                Override(skills.utility, toReaperForm ? reaperUtilitySkill : null, null);
+                Override(skills.special, toReaperForm ? reaperSpecialSkill : null, EntityStateMachine.FindByCustomName(gameObject, "Backpack"));
+            }
             body.RecalculateStats();
+        }
+
+        private static void Override(GenericSkill slot, SkillDef skill, EntityStateMachine machine)
+        {
+            if (!slot) return;
+            if (skill) slot.SetSkillOverride(skill, machine);
+            else slot.UnsetSkillOverride();
         }
     }
 }

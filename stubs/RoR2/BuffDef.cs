@@ -9,8 +9,8 @@ namespace RoR2
     }
 
     /// <summary>
-    /// Description of a buff. Each definition is entered in the BuffCatalog when it is created,
-    /// which gives it its index.
+    /// Description of a buff. Its index is None until the BuffCatalog enters it: the game's own
+    /// buffs, and those of the loaded content packs.
     /// </summary>
     public class BuffDef : ScriptableObject
     {
@@ -21,10 +21,5 @@ namespace RoR2
         public bool isDebuff;
         public bool isCooldown;
         public bool isHidden;
-
-        public BuffDef()
-        {
-            BuffCatalog.Register(this);
-        }
     }
 }

@@ -263,7 +263,21 @@ namespace RoR2
         private void OnInventoryChanged()
         {
             statsDirty = true;
+            if (NetworkServer.active)
+            {
+                SetItemBehaviour<Items.StealBackHealthBehaviour>(DLC4Content.Items.StealBackHealth);
+                SetItemBehaviour<Items.ConvertHealingToAttackSpeedBehavior>(DLC4Content.Items.ConvertHealingToAttackSpeed);
+            }
             onBodyInventoryChangedGlobal?.Invoke(this);
+        }
+
+        /// <summary>Gives the body the item's behaviour while it holds the item, and takes it away after.</summary>
+        private void SetItemBehaviour<T>(ItemDef itemDef) where T : MonoBehaviour
+        {
+            bool held = inventory && inventory.GetItemCountEffective(itemDef) > 0;
+            T behaviour = GetComponent<T>();
+            if (held && !behaviour) gameObject.AddComponent<T>();
+            else if (!held && behaviour) Destroy(behaviour);
         }
 
         public int GetBuffCount(BuffDef buffDef)

@@ -38,6 +38,7 @@ namespace RoR2
             def.canStack = canStack;
             def.isDebuff = isDebuff;
             def.iconSprite = new Sprite { name = "tex" + name.Substring(2) + "Icon" };
+            BuffCatalog.Register(def);
             return def;
         }
     }

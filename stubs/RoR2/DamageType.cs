@@ -26,6 +26,7 @@ namespace RoR2
     {
         NoneSpecified = 0,
         Primary = 1,
+        Secondary = 2,
         Utility = 4,
         Special = 8,
     }

@@ -40,12 +40,16 @@ namespace RoR2
 
         public int maxStock { get; private set; } = 1;
 
-        /// <summary>The stock of the slot's own skill.</summary>
+        /// <summary>The stock of the slot's own skill, kept aside while another skill overrides it.</summary>
         public int baseStock
         {
-            get { return stock; }
-            set { stock = value; }
+            get { return skillDef == baseSkill ? stock : hiddenBaseStock; }
+            set { if (skillDef == baseSkill) stock = value; else hiddenBaseStock = value; }
         }
+
+        private int hiddenBaseStock;
+        private float hiddenRechargeStopwatch;
+        private EntityStateMachine baseStateMachine;
 
         public float rechargeStopwatch { get; set; }
 
@@ -145,6 +149,39 @@ namespace RoR2
             if (skillDef.isCooldownBlockedUntilManuallyReset) isCooldownBlocked = true;
             if (!skillDef.suppressSkillActivation && characterBody) characterBody.OnSkillActivated(this);
             return true;
+        }
+
+        /// <summary>
+        /// Puts another skill in the slot, with a full stock, optionally run on another state
+        /// machine; the own skill's stock and cooldown wait unchanged until the override ends.
+        /// </summary>
+        internal void SetSkillOverride(SkillDef overrideSkill, EntityStateMachine machine)
+        {
+            if (!overrideSkill) return;
+            if (skillDef == baseSkill)
+            {
+                hiddenBaseStock = stock;
+                hiddenRechargeStopwatch = rechargeStopwatch;
+                baseStateMachine = stateMachine;
+            }
+            skillDef = overrideSkill;
+            if (machine) stateMachine = machine;
+            isCooldownBlocked = false;
+            RecalculateValues();
+            stock = maxStock;
+            rechargeStopwatch = 0f;
+        }
+
+        /// <summary>Gives the slot back its own skill with the stock it kept.</summary>
+        internal void UnsetSkillOverride()
+        {
+            if (skillDef == baseSkill) return;
+            skillDef = baseSkill;
+            if (baseStateMachine) stateMachine = baseStateMachine;
+            isCooldownBlocked = false;
+            RecalculateValues();
+            stock = Mathf.Min(hiddenBaseStock, maxStock);
+            rechargeStopwatch = hiddenRechargeStopwatch;
         }
 
         /// <summary>Refills the stock and clears the cooldown.</summary>

@@ -6,13 +6,16 @@ using UnityEngine.Networking;
 namespace RoR2
 {
     /// <summary>
-    /// The health of a body: takes damage reduced by armour, heals, and keeps a pool of
-    /// regainable health that drains over time unless something holds it.
+    /// The health of a body: takes damage reduced by armour, heals (and regenerates), and keeps
+    /// a pool of regainable health that drains over time unless something holds it.
     /// </summary>
     public class HealthComponent : NetworkBehaviour
     {
         /// <summary>Share of full health the regainable pool loses per second while draining.</summary>
         private const float RegainableDrainPerSecond = 0.05f;
+
+        /// <summary>Share of full health below which a primary skill shot executes its target.</summary>
+        private const float PrimarySkillShotExecuteFraction = 0.25f;
 
         public float health;
         public int regainableHealthDepleteDisabledCounter;
@@ -47,6 +50,9 @@ namespace RoR2
 
         private void FixedUpdate()
         {
+            // Regeneration is a regen heal (nonRegen false) of the body's regen each step.
+            if (NetworkServer.active && alive && body && body.regen > 0f && health < fullHealth)
+                Heal(body.regen * Time.fixedDeltaTime, default(ProcChainMask), false);
             if (regainableHealth > missingHealth) regainableHealth = missingHealth;
             if (regainableHealthDepleteDisabledCounter > 0 || regainableHealth <= 0f) return;
             regainableHealth = Mathf.Max(0f, regainableHealth - fullHealth * RegainableDrainPerSecond * Time.fixedDeltaTime);
@@ -61,8 +67,9 @@ namespace RoR2
 
         /// <summary>
         /// Applies a hit: a rejected hit or one on a dead or invincible body does nothing;
-        /// otherwise the damage is reduced by armour, taken from health, its force pushes the
-        /// body, and the result is reported to GlobalEventManager.onServerDamageDealt.
+        /// otherwise the damage, doubled by a critical hit, is reduced by armour, taken from
+        /// health, its force pushes the body, and the result is reported to
+        /// GlobalEventManager.onServerDamageDealt.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void TakeDamageProcess(DamageInfo damageInfo)
@@ -72,8 +79,11 @@ namespace RoR2
             if (damageInfo.rejected) return;
             float armor = body ? body.armor : 0f;
             float multiplier = armor >= 0f ? 100f / (100f + armor) : 2f - 100f / (100f - armor);
-            float dealt = Mathf.Max(0f, damageInfo.damage * multiplier);
+            float dealt = Mathf.Max(0f, damageInfo.damage * (damageInfo.crit ? 2f : 1f) * multiplier);
             health = Mathf.Max(0f, health - dealt);
+            // A primary skill shot executes what it leaves below the execute fraction of full health.
+            if ((damageInfo.damageType.damageTypeExtended & DamageTypeExtended.PrimarySkillShotExecute) != 0
+                && health < fullHealth * PrimarySkillShotExecuteFraction) health = 0f;
             if (damageInfo.force != Vector3.zero) TakeDamageForce(new PhysForceInfo { force = damageInfo.force, flags = damageInfo.physForceFlags });
             GlobalEventManager.ServerDamageDealt(new DamageReport(damageInfo, this, dealt));
         }

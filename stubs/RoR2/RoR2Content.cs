@@ -33,6 +33,7 @@ namespace RoR2
             def.buffColor = color;
             def.isDebuff = isDebuff;
             def.isHidden = !isDebuff;
+            BuffCatalog.Register(def);
             return def;
         }
     }

@@ -6,7 +6,8 @@ namespace RoR2
 {
     public static class Util
     {
-        private static readonly System.Random random = new System.Random();
+        /// <summary>The rolls' generator, seeded as a run's is.</summary>
+        private static readonly System.Random random = new System.Random(12345);
 
         /// <summary>
         /// True where this peer controls the object: the owner client, or the server for an

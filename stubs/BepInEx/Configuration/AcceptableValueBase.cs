@@ -13,14 +13,12 @@ namespace BepInEx.Configuration
             ValueType = valueType;
         }
 
-        public Type ValueType { get; }
+        internal Type ValueType { get; }
 
         /// <summary>The nearest accepted value.</summary>
         public abstract object Clamp(object value);
 
-        public abstract bool IsValid(object value);
-
         /// <summary>The comment line describing the rule in the config file.</summary>
-        public abstract string ToDescriptionString();
+        internal abstract string ToDescriptionString();
     }
 }

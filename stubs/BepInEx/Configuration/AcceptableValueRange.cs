@@ -14,30 +14,24 @@ namespace BepInEx.Configuration
             if (minValue == null) throw new ArgumentNullException(nameof(minValue));
             if (maxValue == null) throw new ArgumentNullException(nameof(maxValue));
             if (minValue.CompareTo(maxValue) > 0) throw new ArgumentException("minValue is greater than maxValue");
-            MinValue = minValue;
-            MaxValue = maxValue;
+            this.minValue = minValue;
+            this.maxValue = maxValue;
         }
 
-        public virtual T MinValue { get; }
-
-        public virtual T MaxValue { get; }
+        private readonly T minValue;
+        private readonly T maxValue;
 
         public override object Clamp(object value)
         {
-            if (MinValue.CompareTo(value) > 0) return MinValue;
-            if (MaxValue.CompareTo(value) < 0) return MaxValue;
+            if (minValue.CompareTo(value) > 0) return minValue;
+            if (maxValue.CompareTo(value) < 0) return maxValue;
             return value;
         }
 
-        public override bool IsValid(object value)
+        internal override string ToDescriptionString()
         {
-            return MinValue.CompareTo(value) <= 0 && MaxValue.CompareTo(value) >= 0;
-        }
-
-        public override string ToDescriptionString()
-        {
-            return "# Acceptable value range: From " + Convert.ToString(MinValue, CultureInfo.InvariantCulture)
-                + " to " + Convert.ToString(MaxValue, CultureInfo.InvariantCulture);
+            return "# Acceptable value range: From " + Convert.ToString(minValue, CultureInfo.InvariantCulture)
+                + " to " + Convert.ToString(maxValue, CultureInfo.InvariantCulture);
         }
     }
 }

@@ -6,7 +6,7 @@ namespace BepInEx.Configuration
     /// <summary>
     /// The place of a setting: its section and key. Two definitions are equal when both match.
     /// </summary>
-    public class ConfigDefinition : IEquatable<ConfigDefinition>
+    internal sealed class ConfigDefinition : IEquatable<ConfigDefinition>
     {
         public ConfigDefinition(string section, string key)
         {
@@ -44,16 +44,6 @@ namespace BepInEx.Configuration
         public override int GetHashCode()
         {
             return HashCode.Combine(Section, Key);
-        }
-
-        public static bool operator ==(ConfigDefinition left, ConfigDefinition right)
-        {
-            return left is null ? right is null : left.Equals(right);
-        }
-
-        public static bool operator !=(ConfigDefinition left, ConfigDefinition right)
-        {
-            return !(left == right);
         }
 
         public override string ToString()

@@ -2,21 +2,18 @@
 namespace BepInEx.Configuration
 {
     /// <summary>
-    /// What a setting is for, the values it accepts (null for any) and free tags.
+    /// What a setting is for and the values it accepts (null for any).
     /// </summary>
     public class ConfigDescription
     {
-        public ConfigDescription(string description, AcceptableValueBase acceptableValues = null, params object[] tags)
+        public ConfigDescription(string description, AcceptableValueBase acceptableValues = null)
         {
             Description = description ?? "";
             AcceptableValues = acceptableValues;
-            Tags = tags ?? new object[0];
         }
 
-        public string Description { get; }
+        internal string Description { get; }
 
-        public AcceptableValueBase AcceptableValues { get; }
-
-        public object[] Tags { get; }
+        internal AcceptableValueBase AcceptableValues { get; }
     }
 }

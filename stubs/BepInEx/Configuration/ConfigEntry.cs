@@ -33,7 +33,7 @@ namespace BepInEx.Configuration
             }
         }
 
-        public override object BoxedValue
+        internal override object BoxedValue
         {
             get { return Value; }
             set { Value = (T)value; }

@@ -9,7 +9,7 @@ namespace BepInEx.Configuration
     /// </summary>
     public abstract class ConfigEntryBase
     {
-        protected internal ConfigEntryBase(ConfigFile configFile, ConfigDefinition definition, Type settingType, object defaultValue, ConfigDescription configDescription)
+        internal ConfigEntryBase(ConfigFile configFile, ConfigDefinition definition, Type settingType, object defaultValue, ConfigDescription configDescription)
         {
             ConfigFile = configFile ?? throw new ArgumentNullException(nameof(configFile));
             Definition = definition ?? throw new ArgumentNullException(nameof(definition));
@@ -20,17 +20,17 @@ namespace BepInEx.Configuration
             DefaultValue = defaultValue;
         }
 
-        public ConfigFile ConfigFile { get; }
+        internal ConfigFile ConfigFile { get; }
 
-        public ConfigDefinition Definition { get; }
+        internal ConfigDefinition Definition { get; }
 
-        public ConfigDescription Description { get; }
+        internal ConfigDescription Description { get; }
 
-        public Type SettingType { get; }
+        internal Type SettingType { get; }
 
-        public object DefaultValue { get; }
+        internal object DefaultValue { get; }
 
-        public abstract object BoxedValue { get; set; }
+        internal abstract object BoxedValue { get; set; }
 
         /// <summary>The value as written in the file.</summary>
         internal string GetSerializedValue()
@@ -48,14 +48,14 @@ namespace BepInEx.Configuration
         }
 
         /// <summary>The value brought into the accepted values, when the description has a rule.</summary>
-        protected T ClampValue<T>(T value)
+        private protected T ClampValue<T>(T value)
         {
             AcceptableValueBase rule = Description.AcceptableValues;
             return rule == null ? value : (T)rule.Clamp(value);
         }
 
         /// <summary>Tells the file that the value changed.</summary>
-        protected void OnSettingChanged(object sender)
+        private protected void OnSettingChanged(object sender)
         {
             ConfigFile.OnSettingChanged(sender, this);
         }

@@ -25,7 +25,7 @@ namespace BepInEx.Configuration
         {
         }
 
-        public ConfigFile(string configPath, bool saveOnInit, BepInPlugin ownerMetadata)
+        internal ConfigFile(string configPath, bool saveOnInit, BepInPlugin ownerMetadata)
         {
             if (configPath == null) throw new ArgumentNullException(nameof(configPath));
             ConfigFilePath = Path.GetFullPath(configPath);
@@ -57,7 +57,7 @@ namespace BepInEx.Configuration
         /// Returns the setting at the definition, creating it with the default when new. A new
         /// setting takes the value the file gave for it, if any.
         /// </summary>
-        public ConfigEntry<T> Bind<T>(ConfigDefinition configDefinition, T defaultValue, ConfigDescription configDescription = null)
+        private ConfigEntry<T> Bind<T>(ConfigDefinition configDefinition, T defaultValue, ConfigDescription configDescription = null)
         {
             if (configDefinition == null) throw new ArgumentNullException(nameof(configDefinition));
             if (!ValueText.Supports(typeof(T)))

@@ -7,7 +7,7 @@ namespace EntityStates.Acolyte
 {
     /// <summary>
     /// Dashes the body to its thrown weapon, found by name among its projectiles, and ends on
-    /// arrival, when the weapon is gone, or after maxDuration.
+    /// arrival (catching the weapon), when the weapon is gone, or after maxDuration.
     /// </summary>
     public class BladeDash : BaseState
     {
@@ -40,6 +40,7 @@ namespace EntityStates.Acolyte
             if (toTarget.magnitude <= minDistance)
             {
                 if (characterMotor) characterMotor.velocity = Vector3.zero;
+                Object.Destroy(target);
                 outer.SetNextStateToMain();
                 return;
             }

@@ -1,8 +1,12 @@
 // Stand-in for the game's EntityStates.Acolyte.Return (the game is not available here).
+using RoR2;
+
 namespace EntityStates.Acolyte
 {
     /// <summary>
-    /// Leaving the Harvester form: a short state that then returns to main.
+    /// Leaving the Harvester form, at the end of the Litany or early from the Harvester's
+    /// special: on entry the body swaps back and the transformation is over; a short state that
+    /// then returns to main.
     /// </summary>
     public class Return : BaseState
     {
@@ -11,6 +15,10 @@ namespace EntityStates.Acolyte
         public override void OnEnter()
         {
             base.OnEnter();
+            AcolyteBodySwapController swap = outer.GetComponent<AcolyteBodySwapController>();
+            if (swap && swap.isReaperForm) swap.SwapBodyInternal(false);
+            AcolyteFormController form = outer.GetComponent<AcolyteFormController>();
+            if (form) form.inTransformation = false;
         }
 
         public override void FixedUpdate()

@@ -13,9 +13,6 @@ namespace EntityStates.LilReaper
         public static GameObject projectilePrefab;
         public static float baseDuration = 0.5f;
 
-        /// <summary>Damage of the last projectile fired.</summary>
-        protected float projectileDamage;
-
         public override void OnEnter()
         {
             base.OnEnter();
@@ -30,8 +27,12 @@ namespace EntityStates.LilReaper
 
         protected void Fire()
         {
-            projectileDamage = damageCoefficient * damageStat;
-            StormProjectile.Launch(projectilePrefab, characterBody, inputBank);
+            StormProjectile.Launch(projectilePrefab, characterBody, inputBank, damageCoefficient * damageStat);
+        }
+
+        public override InterruptPriority GetMinimumInterruptPriority()
+        {
+            return InterruptPriority.Skill;
         }
     }
 }

@@ -6,17 +6,25 @@ using UnityEngine;
 namespace EntityStates.LilReaper
 {
     /// <summary>
-    /// Places a copy of a projectile prefab at the body's core, facing the aim, owned by the body.
+    /// Fires a copy of a projectile prefab from the body's core along the aim, owned by the body
+    /// and carrying the given damage and a crit roll.
     /// </summary>
     internal static class StormProjectile
     {
-        internal static GameObject Launch(GameObject prefab, CharacterBody body, InputBankTest aim)
+        internal static GameObject Launch(GameObject prefab, CharacterBody body, InputBankTest aim, float damage)
         {
             if (!prefab || !body) return null;
             Vector3 direction = aim ? aim.aimDirection : body.transform.forward;
             GameObject projectile = Object.Instantiate(prefab, body.corePosition, Util.QuaternionSafeLookRotation(direction));
             ProjectileController controller = projectile.GetComponent<ProjectileController>();
             if (controller) controller.owner = body.gameObject;
+            ProjectileDamage projectileDamage = projectile.GetComponent<ProjectileDamage>();
+            if (projectileDamage)
+            {
+                projectileDamage.damage = damage;
+                projectileDamage.crit = body.RollCrit();
+            }
+            projectile.SetActive(true);
             return projectile;
         }
     }

@@ -2,8 +2,8 @@
 // Host entry: ContentManager.LoadContentPacks() collects the providers registered through
 // collectContentPackProviders, runs LoadStaticContentAsync for every provider, then
 // GenerateContentPackAsync, then FinalizeAsync, and keeps the resulting packs. Catalogues take
-// their entries from those packs (EntityStateCatalog reads loadedContentPacks); buff definitions
-// already have their index from BuffCatalog.
+// their entries from those packs (EntityStateCatalog reads loadedContentPacks; BuffCatalog enters
+// the packs' buff definitions).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -46,6 +46,8 @@ namespace RoR2.ContentManagement
 
             loadedContentPacks.Clear();
             loadedContentPacks.AddRange(packs);
+            foreach (ContentPack pack in packs)
+                foreach (BuffDef buffDef in pack.buffDefs) BuffCatalog.Register(buffDef);
         }
 
         // Runs a step to completion, stepping into any nested enumerator it yields.

@@ -7,12 +7,14 @@ namespace RoR2.Items
 {
     /// <summary>
     /// Item behaviour of N'kuhana's Grace, on the body that holds the item. On the server it
-    /// keeps one Grace buff stack on the body while the body has recoverable health, and none
-    /// otherwise.
+    /// turns the body's recoverable health into attack speed: it keeps one untimed Grace buff
+    /// stack per percent of full health in the recoverable pool, adding and removing only the
+    /// stacks it gave.
     /// </summary>
     public class StealBackHealthBehaviour : MonoBehaviour
     {
         private CharacterBody body;
+        private int stacksGiven;
 
         private void Awake()
         {
@@ -25,9 +27,16 @@ namespace RoR2.Items
             if (!NetworkServer.active || !body || !body.healthComponent) return;
             BuffDef buff = DLC4Content.Buffs.AcoStealBackHealthBuff;
             if (!buff) return;
-            bool pooled = body.healthComponent.regainableHealth > 0f;
-            if (pooled && !body.HasBuff(buff)) body.AddBuff(buff);
-            else if (!pooled && body.HasBuff(buff)) body.RemoveBuff(buff);
+            HealthComponent health = body.healthComponent;
+            int target = health.fullHealth > 0f ? Mathf.FloorToInt(health.regainableHealth / health.fullHealth * 100f) : 0;
+            for (; stacksGiven < target; stacksGiven++) body.AddBuff(buff);
+            for (; stacksGiven > target && body.HasBuff(buff); stacksGiven--) body.RemoveBuff(buff);
+        }
+
+        private void OnDestroy()
+        {
+            BuffDef buff = DLC4Content.Buffs.AcoStealBackHealthBuff;
+            for (; stacksGiven > 0 && body && body.HasBuff(buff); stacksGiven--) body.RemoveBuff(buff);
         }
     }
 }

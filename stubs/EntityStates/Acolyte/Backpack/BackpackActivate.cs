@@ -2,18 +2,24 @@
 namespace EntityStates.Acolyte.Backpack
 {
     /// <summary>
-    /// The backpack's activation (the Echo form's transformation).
+    /// The backpack's activation when the Litany is invoked: she is still the Acolyte while it
+    /// opens, then the machine moves on to ReaperActivate (the Harvester form).
     /// </summary>
     public class BackpackActivate : BaseBackpackState
     {
         public BackpackActivate()
         {
-            duration = 8f;
+            duration = 2f;
         }
 
         public override void OnEnter()
         {
             base.OnEnter();
+        }
+
+        protected override void OnDurationEnd()
+        {
+            outer.SetNextState(new ReaperActivate());
         }
     }
 }

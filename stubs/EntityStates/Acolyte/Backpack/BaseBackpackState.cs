@@ -3,7 +3,8 @@ namespace EntityStates.Acolyte.Backpack
 {
     /// <summary>
     /// A timed state of the backpack machine: it lasts duration seconds (set before or during
-    /// OnEnter), then the authority returns the machine to main.
+    /// OnEnter), then the authority moves the machine on (to main unless the state says
+    /// otherwise).
     /// </summary>
     public class BaseBackpackState : BaseState
     {
@@ -22,7 +23,13 @@ namespace EntityStates.Acolyte.Backpack
         {
             base.FixedUpdate();
             remaining -= GetDeltaTime();
-            if (isAuthority && remaining <= 0f) outer.SetNextStateToMain();
+            if (isAuthority && remaining <= 0f) OnDurationEnd();
+        }
+
+        /// <summary>What follows the state once its time is up.</summary>
+        protected virtual void OnDurationEnd()
+        {
+            outer.SetNextStateToMain();
         }
     }
 }

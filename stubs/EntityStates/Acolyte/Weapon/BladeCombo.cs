@@ -2,9 +2,17 @@
 namespace EntityStates.Acolyte.Weapon
 {
     /// <summary>
-    /// The primary skill's swing.
+    /// The primary skill's swing. Started in the air it becomes the jumping Quickstrike
+    /// (BladeJumpStrike), started while sprinting the sprinting one (BladeSprintStrike).
     /// </summary>
     public class BladeCombo : BaseBladeCombo
     {
+        public override void OnEnter()
+        {
+            base.OnEnter();
+            if (!isAuthority) return;
+            if (characterMotor && !characterMotor.isGrounded) outer.SetNextState(new BladeJumpStrike());
+            else if (characterBody && characterBody.isSprinting) outer.SetNextState(new BladeSprintStrike());
+        }
     }
 }

@@ -14,7 +14,7 @@ namespace EntityStates.Acolyte.Weapon
     /// </summary>
     public class Sacrifice : BaseState
     {
-        public float damageCoefficient = 5f;
+        public float damageCoefficient = 4f;
         public float baseDuration = 0.5f;
         public float fireTime = 0.3f;
         public float maxDistance = 40f;

@@ -4,17 +4,14 @@ using UnityEngine;
 namespace EntityStates.LilReaper.Weapon
 {
     /// <summary>
-    /// The storm's empowered reactivation: fires one large soul projectile on entry, then returns
-    /// to main after baseDuration.
+    /// The storm's reactivation: fires one large soul projectile on entry, then returns to main
+    /// after baseDuration.
     /// </summary>
     public class ReactivateSoulStorm : BaseState
     {
-        public static float projectileDamageCoefficient = 5f;
+        public static float projectileDamageCoefficient = 4f;
         public static GameObject projectilePrefab;
         public static float baseDuration = 0.5f;
-
-        /// <summary>Damage of the projectile fired.</summary>
-        protected float projectileDamage;
 
         public override void OnEnter()
         {
@@ -30,8 +27,12 @@ namespace EntityStates.LilReaper.Weapon
 
         protected void Fire()
         {
-            projectileDamage = projectileDamageCoefficient * damageStat;
-            StormProjectile.Launch(projectilePrefab, characterBody, inputBank);
+            StormProjectile.Launch(projectilePrefab, characterBody, inputBank, projectileDamageCoefficient * damageStat);
+        }
+
+        public override InterruptPriority GetMinimumInterruptPriority()
+        {
+            return InterruptPriority.PrioritySkill;
         }
     }
 }

@@ -4,18 +4,16 @@ using UnityEngine;
 namespace EntityStates.LilReaper.Weapon
 {
     /// <summary>
-    /// The Harvester's storm: fires projectileCount soul projectiles, one every fireInterval
-    /// seconds, then returns to main.
+    /// The Harvester's storm: fires projectileCount soul projectiles, one every fireInterval /
+    /// attack speed seconds, then returns to main. Pressing the skill's button again during the
+    /// storm reactivates it (ReactivateSoulStorm).
     /// </summary>
     public class SoulStorm : BaseState
     {
-        public static float projectileDamageCoefficient = 2f;
+        public static float projectileDamageCoefficient = 1.5f;
         public static GameObject projectilePrefab;
         public static int projectileCount = 6;
         public static float fireInterval = 0.25f;
-
-        /// <summary>Damage of the last projectile fired.</summary>
-        protected float projectileDamage;
 
         private int fired;
         private float fireTimer;
@@ -24,6 +22,12 @@ namespace EntityStates.LilReaper.Weapon
         {
             base.FixedUpdate();
             if (!isAuthority) return;
+            if (fired > 0 && inputBank && inputBank.skill3.justPressed)
+            {
+                inputBank.skill3.hasPressBeenClaimed = true;
+                outer.SetNextState(new ReactivateSoulStorm());
+                return;
+            }
             fireTimer -= GetDeltaTime();
             if (fired < projectileCount && fireTimer <= 0f)
             {
@@ -36,8 +40,12 @@ namespace EntityStates.LilReaper.Weapon
 
         protected void Fire()
         {
-            projectileDamage = projectileDamageCoefficient * damageStat;
-            StormProjectile.Launch(projectilePrefab, characterBody, inputBank);
+            StormProjectile.Launch(projectilePrefab, characterBody, inputBank, projectileDamageCoefficient * damageStat);
+        }
+
+        public override InterruptPriority GetMinimumInterruptPriority()
+        {
+            return InterruptPriority.PrioritySkill;
         }
     }
 }
