@@ -39,6 +39,7 @@ namespace Example
         {
             model = AssetBundle.LoadFromFile(Path.Combine(folder, "acolyte-model"));
             if (!model) throw new InvalidOperationException("game model bundle missing in " + folder);
+            GameEffects.Load(folder);
         }
 
         /// <summary>The game's content: skills, strings and the plug-ins' content packs, then onLoad; then a run.</summary>
@@ -80,14 +81,44 @@ namespace Example
             floor.transform.position = new Vector3(0f, -0.5f, 0f);
         }
 
-        /// <summary>The Harvester's projectiles, in the projectile catalog: the slash, a primary skill shot that executes, and the storm's souls.</summary>
-        static void HarvesterProjectiles()
+        /// <summary>The Harvester's projectiles, in the projectile catalog: the slash, a primary skill shot that executes, and the storm's souls; and the Bola.</summary>
+        void HarvesterProjectiles()
         {
             EntityStates.LilReaper.SlashStorm.projectilePrefab = Projectile("SlashStormProjectile", DamageTypeExtended.PrimarySkillShotExecute, DamageSource.Primary);
             EntityStates.LilReaper.Weapon.SoulStorm.projectilePrefab = Projectile("SoulStormProjectile", DamageTypeExtended.Generic, DamageSource.Utility);
             EntityStates.LilReaper.Weapon.ReactivateSoulStorm.projectilePrefab = Projectile("ReactivateSoulStormProjectile", DamageTypeExtended.Generic, DamageSource.Utility);
             ProjectileCatalog.SetProjectilePrefabs(new[] { EntityStates.LilReaper.SlashStorm.projectilePrefab,
-                EntityStates.LilReaper.Weapon.SoulStorm.projectilePrefab, EntityStates.LilReaper.Weapon.ReactivateSoulStorm.projectilePrefab });
+                EntityStates.LilReaper.Weapon.SoulStorm.projectilePrefab, EntityStates.LilReaper.Weapon.ReactivateSoulStorm.projectilePrefab, Bola() });
+        }
+
+        /// <summary>
+        /// The Bola projectile with the soul it extracts (a body prefab of the bundle, owned by
+        /// whoever extracted it) and its capture and pull effects, kept in its serialized private
+        /// fields as the prefab keeps them.
+        /// </summary>
+        GameObject Bola()
+        {
+            GameObject soul = model.LoadAsset<GameObject>("BolaSoulBody");
+            soul.AddComponent<NetworkIdentity>();
+            soul.AddComponent<CharacterBody>();
+            soul.AddComponent<HealthComponent>();
+            soul.AddComponent<TeamComponent>().teamIndex = TeamIndex.Player;
+            soul.AddComponent<GenericOwnership>();
+            soul.AddComponent<ExtractedSoulController>();
+            soul.AddComponent<CharacterBodyInheritStats>();
+            GameObject go = new GameObject("BolaProjectile");
+            go.SetActive(false);
+            UnityEngine.Object.DontDestroyOnLoad(go);
+            go.AddComponent<ProjectileController>();
+            BolaProjectileController bola = go.AddComponent<BolaProjectileController>();
+            bola.soulPrefab = soul;
+            foreach (var (field, asset) in new[] { ("impactEffect", "BolaImpactEffect"), ("pullEffect", "BolaPullEffect") })
+            {
+                GameObject effect = model.LoadAsset<GameObject>(asset);
+                effect.AddComponent<EffectComponent>();
+                typeof(BolaProjectileController).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(bola, effect);
+            }
+            return go;
         }
 
         static GameObject Projectile(string name, DamageTypeExtended extended, DamageSource source)
@@ -102,7 +133,7 @@ namespace Example
             return go;
         }
 
-        /// <summary>Hits since the last print: the victim, the hit's damage (before crit and armour), its skill slot and flags.</summary>
+        /// <summary>Hits since the last print: the victim, the hit's damage (before crit and armour), its skill slot and flags, and the colour its damage numbers are drawn in when not white.</summary>
         readonly List<string> hits = new List<string>();
 
         void Hit(DamageReport report)
@@ -111,7 +142,8 @@ namespace Example
             hits.Add((report.victimBody ? report.victimBody.name.Replace("(Clone)", "").Replace("Body", "") : "?") + " "
                 + report.damageInfo.damage.ToString("0.##") + (type.damageSource != DamageSource.NoneSpecified ? " " + type.damageSource : "")
                 + ((type.damageTypeExtended & DamageTypeExtended.PrimarySkillShotExecute) != 0 ? " execute" : "")
-                + (report.damageInfo.crit ? " crit" : "") + (report.victim && !report.victim.alive ? " killed" : ""));
+                + (report.damageInfo.crit ? " crit" : "") + (report.victim && !report.victim.alive ? " killed" : "")
+                + (DamageColor.FindColor(report.damageInfo.damageColorIndex) is Color c && c != Color.white ? " colour " + c : ""));
         }
 
         public string Hits()
@@ -134,13 +166,14 @@ namespace Example
             return skills[key] = def;
         }
 
-        public Body SpawnAcolyte(Vector3 at)
+        /// <summary>A player's Acolyte: the local player's, or (local false) another player's in a two-player run.</summary>
+        public Body SpawnAcolyte(Vector3 at, bool local = true)
         {
             GameObject master = new GameObject("AcolyteMaster");
             master.AddComponent<Inventory>();
             master.AddComponent<CharacterMaster>();
             master.AddComponent<PlayerCharacterMasterController>().networkUser = master.AddComponent<NetworkUser>();
-            master.GetComponent<NetworkUser>().localUser = user;
+            master.GetComponent<NetworkUser>().localUser = local ? user : null;
             GameObject go = NewBody("AcolyteBody", at, TeamIndex.Player, true);
             CharacterBody body = go.GetComponent<CharacterBody>();
             body.baseNameToken = "ACOLYTE_BODY_NAME";
@@ -168,19 +201,23 @@ namespace Example
             go.SetActive(true);
             body.masterObject = master;
             NetworkServer.Spawn(go);
-            user.cachedBody = body;
+            if (local) user.cachedBody = body;
             return new Body { body = body, master = master };
         }
 
         public Body SpawnEnemy(string name, Vector3 at, float health, HashSet<string> flags)
         {
+            GameObject master = new GameObject(name + "Master");
+            master.AddComponent<Inventory>();
+            master.AddComponent<CharacterMaster>();
             GameObject go = NewBody(name + "Body", at, TeamIndex.Monster);
             CharacterBody body = go.GetComponent<CharacterBody>();
+            body.masterObject = master;
             body.baseMaxHealth = health > 0f ? health : 480f; body.levelMaxHealth = 0f; body.baseRegen = 0f;
             body.isBoss = flags.Contains("boss"); body.isChampion = flags.Contains("champion");
             if (flags.Contains("flying")) { body.characterMotor.isFlying = true; body.characterMotor.useGravity = false; }
             Machine(go, "Body", typeof(GenericCharacterMain));
-            return new Body { body = body };
+            return new Body { body = body, master = master };
         }
 
         /// <summary>A body object; a prefab stays inactive and unspawned until it is instantiated.</summary>
@@ -240,16 +277,44 @@ namespace Example
             Transform middle = Child(wrist, "finger_middle_av_R_00_jnt");
             Transform[] handBones = { wrist, middle, Child(middle, "finger_middle_av_R_02_jnt"),
                 Child(wrist, "finger_pointer_av_R_02_jnt"), Child(wrist, "finger_ring_av_R_02_jnt") };
+            // Where her bones sit: the bind pose her arm's mesh is skinned in.
+            chest.parent.localPosition = new Vector3(0f, 1f, 0f);
+            chest.localPosition = new Vector3(0f, 0.45f, 0f);
+            wrist.parent.localPosition = new Vector3(0.22f, 0.05f, 0f);
+            wrist.localPosition = new Vector3(0.05f, -0.5f, 0.1f);
+            middle.localPosition = new Vector3(0f, -0.08f, 0.04f);
+            handBones[2].localPosition = new Vector3(0f, -0.07f, 0.03f);
+            handBones[3].localPosition = new Vector3(0.035f, -0.14f, 0.06f);
+            handBones[4].localPosition = new Vector3(-0.035f, -0.14f, 0.06f);
             SkinnedMeshRenderer hand = Child(mdl, "right_arm").gameObject.AddComponent<SkinnedMeshRenderer>();
             hand.sharedMesh = model.LoadAsset<Mesh>("AcolyteRightArm");
             hand.bones = handBones;
+            hand.sharedMaterials = GameEffects.ArmMaterials;
             Child(mdl, "Acolyte_Weapon_geo").gameObject.AddComponent<SkinnedMeshRenderer>().sharedMesh = model.LoadAsset<Mesh>("AcolyteWeapon");
             Child(mdl, "AcolyteMesh").gameObject.AddComponent<SkinnedMeshRenderer>().sharedMesh = model.LoadAsset<Mesh>("AcolyteBodyMesh");
             Child(Child(baseObject.transform, "UnitedChildren"), "UnionHead");
+            // Her named children: the base her dash effects follow and the muzzle of her swings.
+            mdl.gameObject.AddComponent<ChildLocator>().transformPairs = new[] {
+                new ChildLocator.NameTransformPair { name = "Base", transform = chest.parent },
+                new ChildLocator.NameTransformPair { name = GameEffects.Muzzle, transform = chest } };
             Animator animator = mdl.gameObject.AddComponent<Animator>();
             animator.avatar = model.LoadAsset<Avatar>("AcolyteAvatar");
             animator.runtimeAnimatorController = model.LoadAsset<RuntimeAnimatorController>("animAcolyte");
+            // Her melee hit boxes (metres, beside the rig): the Quickstrikes' blade ahead of her,
+            // the Blade Sling catch around her.
+            HitBoxes(mdl, "Blade", new Vector3(0f, 1f, 1f), new Vector3(2.5f, 2.5f, 2.5f));
+            HitBoxes(mdl, "BladeCatch", new Vector3(0f, 1f, 0.5f), new Vector3(2.5f, 2.5f, 2.5f));
             return mdl.gameObject;
+        }
+
+        static void HitBoxes(Transform mdl, string group, Vector3 centre, Vector3 size)
+        {
+            Transform box = Child(mdl.parent, group + "Hitbox");
+            box.localPosition = centre;
+            box.localScale = size;
+            HitBoxGroup hitBoxGroup = mdl.gameObject.AddComponent<HitBoxGroup>();
+            hitBoxGroup.groupName = group;
+            hitBoxGroup.hitBoxes = new[] { box.gameObject.AddComponent<HitBox>() };
         }
 
         static Transform Child(Transform parent, string name)
@@ -295,7 +360,7 @@ namespace Example
             Transform model = target.body.modelLocator.modelTransform;
             RuntimeAnimatorController controller = model.GetComponent<Animator>().runtimeAnimatorController;
             var renderers = model.GetComponentsInChildren<Renderer>(true).Where(r => !r.GetComponentInParent<ItemDisplay>()).ToList();
-            int copies = Resources.FindObjectsOfTypeAll<Animator>().Count(a => a && a.transform != model && a.gameObject.activeInHierarchy && a.runtimeAnimatorController == controller);
+            int copies = Resources.FindObjectsOfTypeAll<Animator>().Count(a => a && a.transform != model && !a.GetComponentInParent<CharacterBody>() && a.gameObject.activeInHierarchy && a.runtimeAnimatorController == controller);
             var displays = model.GetComponentsInChildren<ItemDisplay>(true).Select(d => d.name + " on " + d.transform.parent.name + " offset " + Program.Fmt(d.transform.localPosition));
             return "model: native renderers shown " + renderers.Count(r => r.enabled) + "/" + renderers.Count + " copies " + copies
                 + " item displays [" + string.Join(", ", displays) + "]";
@@ -365,7 +430,17 @@ namespace Example
                 + " attack speed restock " + d.attackSpeedBuffsRestockSpeed + " keywords [" + string.Join(", ", d.keywordTokens ?? new string[0]) + "]";
         }
 
-        public string Effects() => string.Join(", ", Resources.FindObjectsOfTypeAll<EffectComponent>().Where(e => e).Select(e => e.gameObject.name));
+        /// <summary>Live objects whose name contains the text, with the inactive ones and their parents marked.</summary>
+        public static string Objects(string text) => string.Join(", ", Resources.FindObjectsOfTypeAll<GameObject>().Where(g => g && g.name.Contains(text))
+            .Select(g => g.name + (g.activeInHierarchy ? "" : " (inactive" + (g.transform.parent ? " under " + g.transform.parent.name : "") + ")")));
+
+        /// <summary>What appeared and went on screen since the last print, in order.</summary>
+        public string Effects()
+        {
+            string text = string.Join(", ", RenderRecord.lines);
+            RenderRecord.lines.Clear();
+            return text;
+        }
 
         public string Describe(string name, Body target)
         {
@@ -387,12 +462,18 @@ namespace Example
                         + " cd " + slot.Item2.GetFinalRechargeInterval().ToString("0.##"));
             AcolyteFormController form = b.GetComponent<AcolyteFormController>();
             if (form) s.Append(" souls " + form.souls + (form.isEchoForm ? " echo form" : ""));
+            var extracted = form ? ((List<ExtractedSoulController>)typeof(AcolyteFormController).GetField("extractedSouls", BindingFlags.NonPublic | BindingFlags.Instance)
+                .GetValue(form)).Where(x => x).ToList() : new List<ExtractedSoulController>();
+            if (extracted.Count > 0) s.Append(" extracted souls [" + string.Join(", ", extracted.Select(x => (x.originBody ? x.originBody.name.Replace("Body", "") : "?")
+                + (x.genericOwnership.ownerObject == b.gameObject ? " owned" : "") + " inheriting " + (int)x.GetComponent<CharacterBodyInheritStats>().NetworkinheritStatTypes)) + "]");
             AcolyteBodySwapController harvester = b.GetComponent<AcolyteBodySwapController>();
             if (harvester && harvester.isReaperForm) s.Append(" Harvester form" + (EntityStateMachine.FindByCustomName(b.gameObject, "Backpack")?.state
                 is EntityStates.Acolyte.Backpack.ReaperActivate litany ? ", litany left " + ((float)typeof(EntityStates.Acolyte.Backpack.BaseBackpackState)
                 .GetField("remaining", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(litany)).ToString("0.##") + " s" : ""));
             foreach (EntityStateMachine m in b.GetComponents<EntityStateMachine>())
                 s.Append(" " + m.customName + "=" + (m.state != null ? m.state.GetType().Name : "none"));
+            foreach (Light light in b.GetComponentsInChildren<Light>())
+                s.Append(" light " + light.color + " range " + light.range.ToString("0.##") + " intensity " + light.intensity.ToString("0.##"));
             return s.ToString();
         }
 

@@ -71,6 +71,8 @@ namespace Example
                 case "print": Print(w); break;
                 case "scene": Console.WriteLine("> scene " + w[1]); EngineLoop.LoadScene(w[1]); break;
                 case "end": End(); break;
+                case "unload": Console.WriteLine("> plug-in destroyed"); UnityEngine.Object.DestroyImmediate(plugin.gameObject); Step(1); break;
+                case "host": case "join": case "report": Net.Command(w, game, bodies, plugin.GetType().Assembly); break;
                 default: throw new InvalidOperationException("unknown command " + w[0]);
             }
         }
@@ -162,6 +164,7 @@ namespace Example
                 case "catalog": Console.WriteLine(game.Catalog(plugin.GetType().Assembly)); break;
                 case "sounds": Console.WriteLine("sounds: " + string.Join(", ", AkSoundEngine.postedEvents)); AkSoundEngine.postedEvents.Clear(); break;
                 case "effects": Console.WriteLine("effects: " + game.Effects()); break;
+                case "objects": Console.WriteLine("objects: " + Game.Objects(string.Join(" ", w, 2, w.Length - 2))); break;
                 case "model": Console.WriteLine(game.DescribeModel(Body(w[2]))); break;
                 case "hits": Console.WriteLine("hits: " + game.Hits()); break;
                 case "plugin": Console.WriteLine("plug-in enabled=" + (plugin && plugin.enabled) + " patched methods=" + PatchedMethods()); break;

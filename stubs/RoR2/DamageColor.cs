@@ -11,11 +11,14 @@ namespace RoR2
 
     public static class DamageColor
     {
-        // Damage numbers of every known index are drawn white.
+        /// <summary>The colour of each known index, in index order.</summary>
+        private static readonly Color[] colors = { Color.white };
+
+        /// <summary>The colour damage numbers of the index are drawn in; an unknown index is drawn white.</summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static Color FindColor(DamageColorIndex colorIndex)
         {
-            return Color.white;
+            return (int)colorIndex < colors.Length ? colors[(int)colorIndex] : Color.white;
         }
     }
 }

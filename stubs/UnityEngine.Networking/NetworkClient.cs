@@ -3,8 +3,9 @@ using System.Collections.Generic;
 
 namespace UnityEngine.Networking
 {
-    // A client of the in-process NetworkServer. NetworkClient.active is true while at least one
-    // client is connected.
+    // A client of the in-process NetworkServer, or of a host in another process (TCP on 127.0.0.1,
+    // when this process runs no server). NetworkClient.active is true while at least one client
+    // is connected.
     public class NetworkClient
     {
         private static readonly List<NetworkClient> s_Clients = new List<NetworkClient>();
@@ -27,7 +28,13 @@ namespace UnityEngine.Networking
 
         public void Connect(string serverIp, int serverPort)
         {
-            Link(serverPort, false);
+            if (NetworkServer.active) { Link(serverPort, false); return; }
+            if (!NetworkTransport.IsLoopback(serverIp)) return;
+            if (isConnected) Disconnect();
+            var conn = new NetworkConnection { hostId = 0, connectionId = 0, handlers = handlers };
+            if (NetworkTransport.Connect(serverPort, conn) == null) return;
+            m_Connection = conn;
+            if (!s_Clients.Contains(this)) s_Clients.Add(this);
         }
 
         internal bool Link(int serverPort, bool local)
@@ -45,7 +52,7 @@ namespace UnityEngine.Networking
             if (conn != null)
             {
                 if (ReferenceEquals(ClientScene.readyConnection, conn)) ClientScene.ClearReady();
-                NetworkServer.Drop(conn.peer);
+                if (conn.peer != null) NetworkServer.Drop(conn.peer);
                 conn.Unlink();
             }
             s_Clients.Remove(this);

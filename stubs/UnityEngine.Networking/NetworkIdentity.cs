@@ -5,6 +5,7 @@ namespace UnityEngine.Networking
     {
         private NetworkInstanceId m_NetId;
         private NetworkConnection m_ClientAuthorityOwner;
+        private bool m_LocalAuthority;
 
         public NetworkInstanceId netId => m_NetId;
 
@@ -13,11 +14,13 @@ namespace UnityEngine.Networking
         public NetworkConnection clientAuthorityOwner => m_ClientAuthorityOwner;
 
         // True on the peer that controls this object: the server for objects without a client
-        // owner, otherwise the client whose ready connection is the other end of the owner.
+        // owner, otherwise the client whose ready connection is the other end of the owner (in
+        // another process: the client the host spawned it on with authority).
         public bool hasAuthority
         {
             get
             {
+                if (m_LocalAuthority) return true;
                 if (m_ClientAuthorityOwner == null) return NetworkServer.active;
                 var local = ClientScene.readyConnection;
                 return local != null && ReferenceEquals(local.peer, m_ClientAuthorityOwner);
@@ -41,6 +44,11 @@ namespace UnityEngine.Networking
         internal void SetNetId(NetworkInstanceId id)
         {
             m_NetId = id;
+        }
+
+        internal void SetLocalAuthority(bool authority)
+        {
+            m_LocalAuthority = authority;
         }
     }
 }

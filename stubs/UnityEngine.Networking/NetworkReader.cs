@@ -6,7 +6,8 @@ using System.Text;
 namespace UnityEngine.Networking
 {
     // Reads what NetworkWriter wrote, in the same order and encoding. Object references are
-    // resolved through the objects spawned on the in-process server.
+    // resolved through the objects spawned on the server, or on a client of another process
+    // through those the host spawned there (ClientScene).
     public class NetworkReader
     {
         private readonly byte[] m_Buffer;
@@ -82,13 +83,13 @@ namespace UnityEngine.Networking
         public GameObject ReadGameObject()
         {
             var id = ReadNetworkId();
-            return id.IsEmpty() ? null : NetworkServer.FindLocalObject(id);
+            return id.IsEmpty() ? null : ClientScene.FindLocalObject(id);
         }
 
         public NetworkIdentity ReadNetworkIdentity()
         {
             var id = ReadNetworkId();
-            return id.IsEmpty() ? null : NetworkServer.FindLocalIdentity(id);
+            return id.IsEmpty() ? null : ClientScene.FindLocalIdentity(id);
         }
     }
 }

@@ -14,6 +14,11 @@
 //   NetworkServer.Shutdown();                         // drops every client and spawned object
 // Messages are delivered synchronously: Send on one end runs the handler registered for that
 // message type on the other end before Send returns.
+// A client in another process: the host also calls NetworkServer.Listen("127.0.0.1", port); the
+// other process calls NetworkClient.Connect("127.0.0.1", port) with no server of its own, and
+// ClientScene.Ready on its connection. That link is TCP (NetworkTransport): its server-side
+// connection (hostId 0) is in connections once accepted, ready once the client says so, and
+// messages over it are handled when the receiving process dispatches them, once per frame.
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 
@@ -46,10 +51,28 @@ namespace UnityEngine.Networking
             return true;
         }
 
+        // Also accepts clients of other processes on the address (127.0.0.1 only) and port.
+        public static bool Listen(string ipAddress, int serverPort)
+        {
+            if (!NetworkTransport.IsLoopback(ipAddress) || !NetworkTransport.Listen(serverPort)) return false;
+            return Listen(serverPort);
+        }
+
+        internal static Dictionary<short, NetworkMessageDelegate> handlers => s_Handlers;
+
+        // The server-side end of a client link accepted from another process.
+        internal static NetworkConnection AcceptSocket()
+        {
+            var conn = new NetworkConnection { hostId = 0, connectionId = s_NextConnectionId++, handlers = s_Handlers };
+            s_Connections.Add(conn);
+            return conn;
+        }
+
         public static void Shutdown()
         {
             foreach (var client in new List<NetworkClient>(NetworkClient.allClients))
                 client.Disconnect();
+            NetworkTransport.StopListening();
             foreach (var conn in s_Connections)
                 conn.Unlink();
             s_Connections.Clear();

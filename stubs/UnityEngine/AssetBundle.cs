@@ -12,6 +12,9 @@
 // skipped. Keys by type:
 //
 //   AnimationClip  length=<seconds> frameRate=<fps> legacy=<bool> events=<time>:<function>[,...]
+//                  position:<bone path>="<time>:<x>,<y>,<z> ..."  rotation:<bone path>="<time>:<x>,<y>,<z> ..."
+//                    curves: a bone's local position, or local rotation in Euler degrees, at key
+//                    times (linear between keys); the bone path is relative to the animated model
 //   Mesh           vertexCount=<n> indexCount=<n> | subMeshes=<n>[,<n>...] readable=<bool>
 //                  file=<mesh data file next to the bundle>, whose lines are
 //                    v <x> <y> <z>                          vertex
@@ -19,7 +22,8 @@
 //                    p <m00> <m01> ... <m33>               bind pose, row by row
 //                    submesh                               starts the next submesh
 //                    i <index> ...                         triangle indices of the current submesh
-//                  Without a file, vertexCount vertices at the origin and indexCount zero indices.
+//                  Without a file, vertexCount vertices at the origin and indexCount zero indices;
+//                  a file without i lines takes indexCount zero indices.
 //   TextAsset      file=<file next to the bundle> (its UTF-8 text) or text="..."
 //   Shader         supported=<bool> properties=<name>[,<name>...]
 //   Material       shader=<asset name or name of a Shader in this bundle> renderQueue=<n>

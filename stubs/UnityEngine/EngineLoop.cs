@@ -66,10 +66,13 @@ namespace UnityEngine
         /// <summary>
         /// Runs one frame: pending Start calls, Update, animators and playable graphs, as many
         /// FixedUpdate steps as have accumulated (Time.fixedDeltaTime each), LateUpdate, OnGUI,
-        /// the deferred destroys that are due, then advances Time.
+        /// playing particle systems, the deferred destroys that are due, what is drawn (see
+        /// RenderRecord), then advances Time.
         /// </summary>
         public static void Frame(float deltaTime)
         {
+            // Messages from another process (in step with it, see NetworkTransport).
+            Networking.NetworkTransport.BeginFrame();
             float scaled = deltaTime * Time.timeScale;
             Time.deltaTime = scaled;
 
@@ -101,11 +104,14 @@ namespace UnityEngine
 
             Broadcast("LateUpdate");
             Broadcast("OnGUI");
+            ParticleSystem.TickAll(scaled);
             Object.ProcessPendingDestroys();
+            RenderRecord.Capture();
 
             Time.timeValue += scaled;
             Time.unscaledTimeValue += deltaTime;
             Time.frameCount++;
+            Networking.NetworkTransport.EndFrame();
         }
 
         /// <summary>Destroys every remaining GameObject (OnDisable, OnDestroy), roots first.</summary>

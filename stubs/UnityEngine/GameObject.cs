@@ -251,9 +251,19 @@ namespace UnityEngine
                     else if (value is Array array && !field.FieldType.IsValueType)
                     {
                         var copy = (Array)array.Clone();
-                        if (typeof(Object).IsAssignableFrom(array.GetType().GetElementType()))
+                        var elementType = array.GetType().GetElementType();
+                        if (typeof(Object).IsAssignableFrom(elementType))
                             for (int i = 0; i < copy.Length; i++)
                                 if (copy.GetValue(i) is Object e && map.TryGetValue(e, out var m)) copy.SetValue(m, i);
+                        // Serialized structs (e.g. name-transform pairs) have their references remapped too.
+                        if (elementType.IsValueType && !elementType.IsPrimitive && !elementType.IsEnum)
+                            for (int i = 0; i < copy.Length; i++)
+                            {
+                                object element = copy.GetValue(i);
+                                foreach (var member in elementType.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+                                    if (member.GetValue(element) is Object e && map.TryGetValue(e, out var m)) member.SetValue(element, m);
+                                copy.SetValue(element, i);
+                            }
                         field.SetValue(component, copy);
                     }
                     else if (value is System.Collections.IList list && value.GetType().IsGenericType

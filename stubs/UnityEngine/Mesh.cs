@@ -81,6 +81,9 @@ namespace UnityEngine
             if (entry.TryGet("file", out var file))
             {
                 if (!entry.TryReadSideFile(file, out var text) || !ReadMeshData(text)) return false;
+                // A file without triangles takes indexCount zero indices, as without a file.
+                if (subMeshIndices.Count == 1 && subMeshIndices[0].Length == 0)
+                    subMeshIndices[0] = new int[Math.Max(0, entry.GetInt("indexCount", 0))];
             }
             else
             {

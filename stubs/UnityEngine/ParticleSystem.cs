@@ -122,6 +122,19 @@ namespace UnityEngine
                 alive.Add(particles[i]);
         }
 
+        /// <summary>Live particles now.</summary>
+        internal int particleCount => alive.Count;
+
+        /// <summary>The colour its particles are drawn in: the first live one's, else the start colour.</summary>
+        internal Color particleColor => alive.Count > 0 ? (Color)alive[0].startColor : startColor.color;
+
+        /// <summary>Advances every playing system in an active object by the frame's time (the engine loop calls this once a frame).</summary>
+        internal static void TickAll(float deltaTime)
+        {
+            foreach (var ps in LiveOfType<ParticleSystem>())
+                if (ps.playing && ps.gameObject && ps.gameObject.activeInHierarchy) ps.Advance(deltaTime * ps.simulationSpeed);
+        }
+
         private void Restart()
         {
             simulatedTime = 0f;

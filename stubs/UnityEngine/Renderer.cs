@@ -51,6 +51,10 @@ namespace UnityEngine
             blocks[materialIndex] = copy;
         }
 
+        /// <summary>The property block set for a material slot, or null.</summary>
+        internal MaterialPropertyBlock BlockAt(int materialIndex) =>
+            materialIndex >= 0 && materialIndex < blocks.Count ? blocks[materialIndex] : null;
+
         internal override void AfterClone()
         {
             materials = (Material[])materials.Clone();

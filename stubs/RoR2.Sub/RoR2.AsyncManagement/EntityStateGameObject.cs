@@ -4,9 +4,9 @@ using UnityEngine;
 namespace RoR2.AsyncManagement
 {
     /// <summary>
-    /// A reference to a game prefab by asset GUID, converted to the prefab on use. The game's
-    /// asset files are not present here, so a reference never loads and converts to null
-    /// (callers treat that as a missing asset).
+    /// A reference to a game prefab by asset GUID, loaded on its first use (from the assets the
+    /// game's content registered, see GameAssets) and converted to the prefab; null when no asset
+    /// has the GUID or the reference was released.
     /// </summary>
     public class EntityStateGameObject
     {
@@ -28,6 +28,7 @@ namespace RoR2.AsyncManagement
         public static implicit operator GameObject(EntityStateGameObject reference)
         {
             if (reference == null || reference.released) return null;
+            if (!reference.asset) reference.asset = GameAssets.Load(reference.guid) as GameObject;
             return reference.asset;
         }
     }

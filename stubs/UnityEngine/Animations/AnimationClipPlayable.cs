@@ -10,8 +10,12 @@ namespace UnityEngine.Animations
         private bool footIK;
         private bool playableIK;
 
-        public static AnimationClipPlayable Create(PlayableGraph graph, AnimationClip clip) =>
-            new AnimationClipPlayable { handle = PlayableHandle.Create(graph), clip = clip, footIK = true, playableIK = true };
+        public static AnimationClipPlayable Create(PlayableGraph graph, AnimationClip clip)
+        {
+            var handle = PlayableHandle.Create(graph);
+            handle.data.clip = clip;
+            return new AnimationClipPlayable { handle = handle, clip = clip, footIK = true, playableIK = true };
+        }
 
         public PlayableHandle GetHandle() => handle;
 

@@ -3,16 +3,21 @@ using UnityEngine.Playables;
 
 namespace UnityEngine.Animations
 {
+    /// <summary>Poses its target Animator's bones with its source clip each time the graph evaluates.</summary>
     public struct AnimationPlayableOutput
     {
-        private PlayableGraph graph;
-        private string name;
-        private Animator target;
-        private PlayableHandle source;
+        private PlayableGraph.Output output;
 
-        public static AnimationPlayableOutput Create(PlayableGraph graph, string name, Animator target) =>
-            new AnimationPlayableOutput { graph = graph, name = name, target = target };
+        public static AnimationPlayableOutput Create(PlayableGraph graph, string name, Animator target)
+        {
+            var output = new PlayableGraph.Output { name = name, target = target };
+            if (graph.IsValid()) graph.data.outputs.Add(output);
+            return new AnimationPlayableOutput { output = output };
+        }
 
-        public void SetSourcePlayable<V>(V value) where V : struct, IPlayable => source = value.GetHandle();
+        public void SetSourcePlayable<V>(V value) where V : struct, IPlayable
+        {
+            if (output != null) output.source = value.GetHandle().data;
+        }
     }
 }

@@ -12,6 +12,15 @@ namespace UnityEngine.Playables
             public bool playing;
             public DirectorUpdateMode updateMode = DirectorUpdateMode.GameTime;
             public readonly List<PlayableHandle.Data> playables = new List<PlayableHandle.Data>();
+            public readonly List<Output> outputs = new List<Output>();
+        }
+
+        // An animation output: the Animator it poses and the clip playable it takes the pose from.
+        internal sealed class Output
+        {
+            public string name;
+            public Animator target;
+            public PlayableHandle.Data source;
         }
 
         private static readonly List<Data> liveGraphs = new List<Data>();
@@ -37,12 +46,16 @@ namespace UnityEngine.Playables
             if (IsValid()) data.playing = true;
         }
 
-        // Advances every playable of the graph by deltaTime times its speed.
+        // Advances every playable of the graph by deltaTime times its speed, then each output poses
+        // its Animator's bones with its clip at the clip playable's time.
         public void Evaluate(float deltaTime)
         {
             if (!IsValid()) return;
             foreach (var p in data.playables)
                 p.time += deltaTime * p.speed;
+            foreach (var o in data.outputs)
+                if (o.target && o.source != null && o.source.valid && o.source.clip)
+                    o.source.clip.SampleOnto(o.target.transform, (float)o.source.time);
         }
 
         public void Destroy()
@@ -52,6 +65,7 @@ namespace UnityEngine.Playables
             data.playing = false;
             foreach (var p in data.playables) p.valid = false;
             data.playables.Clear();
+            data.outputs.Clear();
             liveGraphs.Remove(data);
         }
 

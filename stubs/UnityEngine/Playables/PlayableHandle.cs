@@ -8,6 +8,7 @@ namespace UnityEngine.Playables
             public bool valid = true;
             public double time;
             public double speed = 1.0;
+            public AnimationClip clip;
         }
 
         internal Data data;

@@ -11,8 +11,9 @@ namespace EntityStates.Acolyte.Weapon
         {
             base.OnEnter();
             if (!isAuthority) return;
-            if (characterMotor && !characterMotor.isGrounded) outer.SetNextState(new BladeJumpStrike());
-            else if (characterBody && characterBody.isSprinting) outer.SetNextState(new BladeSprintStrike());
+            // Made as the catalog makes states, with their configured fields.
+            if (characterMotor && !characterMotor.isGrounded) outer.SetNextState(RoR2.EntityStateCatalog.InstantiateState(typeof(BladeJumpStrike)));
+            else if (characterBody && characterBody.isSprinting) outer.SetNextState(RoR2.EntityStateCatalog.InstantiateState(typeof(BladeSprintStrike)));
         }
     }
 }

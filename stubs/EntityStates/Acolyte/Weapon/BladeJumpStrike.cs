@@ -14,10 +14,10 @@ namespace EntityStates.Acolyte.Weapon
         public bool respectKnockupImmune = true;
         public float forwardSpeed = 10f;
         public float upSpeed = 12f;
-        public AnimationCurve forwardSpeedCurve;
-        public AnimationCurve upSpeedCurve;
+        public AnimationCurve forwardSpeedCurve = new AnimationCurve(new Keyframe(0f, 1f), new Keyframe(1f, 1f));
+        public AnimationCurve upSpeedCurve = new AnimationCurve(new Keyframe(0f, 1f), new Keyframe(1f, 1f));
         public float exitVelocityCoefficient = 0.5f;
-        public AnimationCurve moveInputSpeedCurve;
+        public AnimationCurve moveInputSpeedCurve = new AnimationCurve(new Keyframe(0f, 1f), new Keyframe(1f, 1f));
         public float moveInputSpeed = 4f;
 
         private Vector3 forward;

@@ -12,8 +12,8 @@ namespace EntityStates.Acolyte.Weapon
     {
         public float forwardSpeed = 20f;
         public float upSpeed = 2f;
-        public AnimationCurve forwardSpeedCurve;
-        public AnimationCurve upSpeedCurve;
+        public AnimationCurve forwardSpeedCurve = new AnimationCurve(new Keyframe(0f, 1f), new Keyframe(1f, 1f));
+        public AnimationCurve upSpeedCurve = new AnimationCurve(new Keyframe(0f, 1f), new Keyframe(1f, 1f));
         public float exitVelocityCoefficient = 0.3f;
         public float minY = -0.2f;
         public float maxY = 0.4f;
