@@ -10,18 +10,30 @@ namespace EntityStates.Acolyte
     /// </summary>
     public class BladeSling : BaseState
     {
-        public float baseDuration = 0.4f;
-        private const float ThrowSpeed = 60f;
-        private const float ThrowRange = 20f;
+        public float baseDuration;
         private const float WeaponLifetime = 4f;
 
-        private readonly BladeDash dash = new BladeDash();
+        private readonly BladeDash dash;
+        private readonly float throwSpeed, throwRange;
+
+        public BladeSling() : this(new BladeDash(), 0.4f, 60f, 20f)
+        {
+        }
+
+        /// <summary>A throw of another weapon, followed by its own dash.</summary>
+        protected BladeSling(BladeDash dash, float baseDuration, float throwSpeed, float throwRange)
+        {
+            this.dash = dash;
+            this.baseDuration = baseDuration;
+            this.throwSpeed = throwSpeed;
+            this.throwRange = throwRange;
+        }
 
         public override void OnEnter()
         {
             base.OnEnter();
             if (isAuthority && inputBank)
-                ThrownWeapon.Throw(dash.targetProjectileFindableName, characterBody, inputBank.aimDirection, ThrowSpeed, ThrowRange, WeaponLifetime);
+                ThrownWeapon.Throw(dash.targetProjectileFindableName, characterBody, inputBank.aimDirection, throwSpeed, throwRange, WeaponLifetime);
         }
 
         public override void FixedUpdate()

@@ -1,36 +1,14 @@
 // Stand-in for the game's EntityStates.Acolyte.ThrowJavelin (the game is not available here).
-using RoR2;
-
 namespace EntityStates.Acolyte
 {
     /// <summary>
-    /// The javelin utility: on entry the authority throws the javelin along the aim; when the
-    /// throw is over the body's "Body" machine dashes to it (JavelinDash) and this state returns
-    /// to main.
+    /// The javelin utility: thrown like the Blade Sling, farther and faster, and followed by the
+    /// body's JavelinDash to it.
     /// </summary>
-    public class ThrowJavelin : BaseState
+    public class ThrowJavelin : BladeSling
     {
-        public float baseDuration = 0.5f;
-        private const float ThrowSpeed = 80f;
-        private const float ThrowRange = 25f;
-        private const float WeaponLifetime = 4f;
-
-        private readonly BladeDash dash = new JavelinDash();
-
-        public override void OnEnter()
+        public ThrowJavelin() : base(new JavelinDash(), 0.5f, 80f, 25f)
         {
-            base.OnEnter();
-            if (isAuthority && inputBank)
-                ThrownWeapon.Throw(dash.targetProjectileFindableName, characterBody, inputBank.aimDirection, ThrowSpeed, ThrowRange, WeaponLifetime);
-        }
-
-        public override void FixedUpdate()
-        {
-            base.FixedUpdate();
-            if (!isAuthority || fixedAge < baseDuration / attackSpeedStat) return;
-            EntityStateMachine body = EntityStateMachine.FindByCustomName(outer.gameObject, "Body");
-            if (body) body.SetInterruptState(dash, InterruptPriority.Skill);
-            outer.SetNextStateToMain();
         }
     }
 }
