@@ -113,6 +113,7 @@ namespace AcolyteAnimationTest
             float coefficient = PopMath.Coefficient(live.Count, AcolyteRebalance.Settings.DashBurstCoefficient);
             bool echo = EchoRule.InEcho(attacker);
             FlurryContext ctx = new FlurryContext(attacker, assets, attackSpeed, Tuning, log, startFlurry, Nkuhana.Any(attacker), echo) { FinalBurst = FinalBurst, Pink = Nkuhana.Pink(attacker) };
+            bool utilityGiven = false;
             foreach (RoR2.HurtBox hurt in live)
             {
                 // Checked again, as an earlier pop's on-hit effects may have killed it. The expunge
@@ -122,6 +123,8 @@ namespace AcolyteAnimationTest
                 bool expunge = NoGrace.Expunge(body); if (expunge) Expunged++;
                 if (!DashStrike.Hit(attacker, hurt, coefficient, PopMath.PopProc, expunge ? DamageType.BypassBlock : DamageType.Generic, out point)) continue;
                 Popped++; if (body) PoppedBodies.Add(body);
+                // As the claw: at most one Utility stock per pop, however many are expunged.
+                if (expunge && !utilityGiven) { utilityGiven = true; if (NoGrace.GiveStock(attacker.skillLocator ? attacker.skillLocator.utility : null) && log != null) log("NO_GRACE dash pop expunge: +1 Utility stock"); }
                 try { if (popImpact != null) popImpact(point); } catch (Exception exception) { if (log != null) log("DASH_POP vfx: " + exception.Message); }
                 try { RoR2.Util.PlaySound(DashAssets.PopHarvesterSound, attacker.gameObject); RoR2.Util.PlaySound(DashAssets.PopSacrificeSound, attacker.gameObject); } catch { }
                 AcolyteNet.Broadcast(AcolyteNet.FxPopSounds, attacker.gameObject, Vector3.zero, Quaternion.identity, 0f);

@@ -50,6 +50,21 @@ namespace Tests
                 Assert.Matches(@"buffs \[bdHealingDisabledx1 \(1 timed, longest 5.\d+ s\)(, bdEntanglex1[^\]]*)?\]", lemurian.Value);
         }
 
+        // J14: with her Utility spent, a dash popping two marked enemies gives one charge back
+        // (not two); popping unmarked ones gives none.
+        [Fact]
+        public void DashPopExpungingGivesOneUtilityCharge()
+        {
+            string dash = Arena + "step 5\npress utility\nstep 150\nspawn Lemurian at 0 0 26.5 health 1000\nspawn Beetle at 1 0 30 health 1000\n"
+                + "MARKS" + "move 0 0 1\nhold sprint\nstep 5\npress primary\nstep 20\npress special\nstep 90\nprint acolyte\n";
+            string marked = Start.Run(dash.Replace("MARKS", "buff Lemurian No Grace 5\nbuff Beetle No Grace 5\n")), unmarked = Start.Run(dash.Replace("MARKS", ""));
+            Assert.Contains("popped=2 expunged=2", marked);
+            Assert.Single(Regex.Matches(marked, "NO_GRACE dash pop expunge: \\+1 Utility stock"));
+            Assert.Matches(@"acolyte: health .* utility 1/1 ", marked);
+            Assert.Contains("popped=2 expunged=0", unmarked);
+            Assert.Matches(@"acolyte: health .* utility 0/1 ", unmarked);
+        }
+
         // J15: her glow is red with N'kuhana's Opinion, pink with the pink Brand, none without
         // either; picking the item up bursts (with a sound) only more than 1 s after she spawned.
         [Fact]
