@@ -139,7 +139,12 @@ namespace AcolyteAnimationTest
 				dashEnded = true;
 				// A stranded velocity must never leak into the next state.
 				motor.velocity = Vector3.zero;
-				LastStep = Vector3.zero;
+				// The closing tick first steps what is left, so a frame lost at either end of the
+				// window never shortens the dash.
+				float rest = Mathf.Max(0f, distance - travelled);
+				LastStep = direction * rest;
+				motor.rootMotion += LastStep;
+				travelled += rest;
 				// When KeepInvulnerable reports true, invulnerability outlives the dash until
 				// Dispose removes it.
 				Extended = KeepInvulnerable != null && KeepInvulnerable();

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -95,6 +96,17 @@ namespace Tests
             string output = Dash.Value;
             Assert.Contains("> hit on acolyte rejected", output);
             Assert.Matches(@"acolyte: health 110/110 .* at \(0, [\d.]+, 39.08\) .*Weapon=SprintDashFinisher", output);
+        }
+
+        // J18: at attack speed 1.5 (50 Grace stacks) the window's ticks fall unevenly; the dash
+        // still covers its 30 m, and a Lemurian at its end is tagged and popped.
+        [Fact]
+        public void DashCoversItsDistanceAtANonWholeAttackSpeed()
+        {
+            string grace = string.Concat(Enumerable.Repeat("buff acolyte bdAcoStealBackHealthBuff\n", 50));
+            string output = Start.Run(Arena + grace + "spawn Lemurian at 0 0 40\n" + SprintStrike.Replace("step 30", "step 33") + "step 20\npress special\nstep 90\n");
+            Assert.Contains("travelled=30 ", output);
+            Assert.Contains("DASH_POP tags=1 live=1 coefficient=12 popped=1", output);
         }
 
         // J19 and J20: one tagged enemy is popped for 1200% (144), rooted, then slashed nine times
