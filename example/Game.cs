@@ -75,7 +75,16 @@ namespace Example
             network.OnStartClient(ClientScene.ConnectLocalServer());
             run = new GameObject("Run");
             run.AddComponent<Run>();
+            // As in the game, the run and its network outlive a stage change.
+            UnityEngine.Object.DontDestroyOnLoad(network.gameObject);
+            UnityEngine.Object.DontDestroyOnLoad(run);
             user = LocalUserManager.AddUser(new UserProfile());
+            Floor();
+        }
+
+        /// <summary>The stage's ground, brought again by each new scene.</summary>
+        public void Floor()
+        {
             var floor = new GameObject("Floor").AddComponent<BoxCollider>();
             floor.size = new Vector3(400f, 1f, 400f);
             floor.transform.position = new Vector3(0f, -0.5f, 0f);
@@ -338,6 +347,7 @@ namespace Example
             bank.skill4.PushState(down("special"));
             bank.jump.PushState(down("jump"));
             bank.sprint.PushState(down("sprint"));
+            bank.rawSprintInput.PushState(down("sprint"));
         }
 
         public void Give(Body target, string item, int count)

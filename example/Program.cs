@@ -69,7 +69,7 @@ namespace Example
                 case "release": held.Remove(w[1]); break;
                 case "step": Step(int.Parse(w[1])); break;
                 case "print": Print(w); break;
-                case "scene": Console.WriteLine("> scene " + w[1]); EngineLoop.LoadScene(w[1]); break;
+                case "scene": Console.WriteLine("> scene " + w[1]); EngineLoop.LoadScene(w[1]); game?.Floor(); break;
                 case "end": End(); break;
                 case "unload": Console.WriteLine("> plug-in destroyed"); UnityEngine.Object.DestroyImmediate(plugin.gameObject); Step(1); break;
                 case "host": case "join": case "report": Net.Command(w, game, bodies, plugin.GetType().Assembly); break;

@@ -53,11 +53,24 @@ namespace Tests
         [Fact]
         public void VortexCatchesForFourHundredPercentAndPulls()
         {
-            string output = Start.Run(Arena + "spawn Lemurian at 0 0 9\n" + JumpStrike + "step 30\nprint acolyte\nprint Lemurian\nprint hits\n");
+            string output = Start.Run(Arena + "give acolyte ConvertHealingToAttackSpeed\nspawn Lemurian at 0 0 9\n" + JumpStrike + "step 30\nprint acolyte\nprint Lemurian\nprint hits\nprint model acolyte\n");
             Assert.Contains("ENTER own JumpUtilityCombo utilityStock=0", output);
             Assert.Contains("NO_GRACE Jump hit: +1 M1 stock", output);
             Assert.Matches(@"primary 2/2 cd 5.5 utility 0/1 [^\n]*Weapon=JumpUtilityCombo[^\n]*\n"
                 + @"Lemurian: health 432/480 [^\n]* at \(0, 0.32, 9.32\) buffs \[No Gracex1[^\n]*\nhits: Lemurian 48 Utility\n", output);
+            Assert.Contains("item displays [DisplayConvertHealingToAttackSpeed on head offset (0, -0, 0.5)]", output);
+        }
+
+        // Issue 20: a sprint press after the Lunge's cancel frame, with M1 held, ends it in a Sprint
+        // Quickstrike; her item display stays on her head as the replica plays the Lunge.
+        [Fact]
+        public void SprintPressAfterTheCancelFrameGivesASprintQuickstrike()
+        {
+            string output = Start.Run(Arena + "give acolyte ConvertHealingToAttackSpeed\n" + SprintStrike + "step 40\nrelease sprint\nprint model acolyte\n"
+                + "step 20\nhold primary\npress sprint\nstep 10\nprint acolyte\n");
+            Assert.Contains("item displays [DisplayConvertHealingToAttackSpeed on head offset (0, 0, 0.5)]", output);
+            Assert.Contains("UTILITY_CANCEL into SprintStrike", output);
+            Assert.Contains("Weapon=BladeSprintStrike", output);
         }
 
         // J21/J22: a Sacrifice press from the cancel frame turns the Lunge into the dash and the

@@ -139,7 +139,7 @@ namespace Tests
         }
 
         // Issue 4: the claw and the dash show a replica in place of her hidden model, her item
-        // display follows its bones, and both restore her model after their exit blend. The
+        // display follows its bones (half a metre ahead, with the replica), and both restore her model after their exit blend. The
         // dash tags no one, so nothing is popped.
         [Fact]
         public void FinishersShowAReplicaAndRestoreHerModel()
@@ -151,7 +151,7 @@ namespace Tests
             Assert.Equal(5, models.Length);
             Assert.Contains("VISUAL_REPLICA bones=14 hiddenRenderers=3", output);
             foreach (int shown in new[] { 1, 3 })
-                Assert.Matches(@"^native renderers shown 0/3 copies 1 item displays \[DisplayNovaOnHeal on head offset \((?!0, 0, 0)", models[shown]);
+                Assert.Matches(@"^native renderers shown 0/3 copies 1 item displays \[DisplayNovaOnHeal on head offset \(0, -?0, 0.5\)", models[shown]);
             foreach (int restored in new[] { 2, 4 })
                 Assert.StartsWith("native renderers shown 3/3 copies 0 item displays [DisplayNovaOnHeal on head offset (0, 0, 0)]", models[restored]);
             Assert.DoesNotContain("DASH_POP", output);

@@ -18,6 +18,18 @@ namespace Tests
             Assert.Contains("patched methods after the end: 0", output);
         }
 
+        // A scene change keeps the run: an Acolyte spawned after it stands on the new ground and
+        // her claw hits.
+        [Fact]
+        public void AfterASceneChangeANewAcolyteStandsAndClaws()
+        {
+            string output = Start.Run(Spawn.Replace("load\n", "load\nspawn acolyte at 0 0 0\nstep 10\nscene stage2\n").Replace("6 health 300", "8")
+                + "press jump\nstep 10\npress primary\nstep 5\npress special\nstep 70\nprint Lemurian\n");
+            Assert.Matches(@"acolyte: health 110/110 .* at \(0, 0, 0\)", output);
+            Assert.Contains("plug-in enabled=True", output);
+            Assert.Contains("Lemurian: health 384/480", output);
+        }
+
         [Fact]
         public void MissingClawBundleDisablesThePlugInAndUndoesItsPatches()
         {
