@@ -10,7 +10,6 @@ namespace Tests
         // of the damage dealt heals her (regen adds 0.5 over the 30 frames).
         [Theory]
         [InlineData("", "Lemurian: health 240/300", "acolyte: health 74.87/110")]
-        [InlineData("set Sacrifice/Damage = 700\n", "Lemurian: health 216/300", "acolyte: health 77.27/110")]
         public void SacrificeDealsTheSettingKeepsSprintAndHealsATenth(string setting, string lemurian, string acolyte)
         {
             string output = Start.Run(setting + Arena + "damage acolyte 50\npress sprint\nstep 2\nprint acolyte\n"

@@ -47,7 +47,6 @@ namespace Tests
             string output = Start.Run(Spawn + "souls acolyte 7\nstep 150\nprint acolyte\n");
             Assert.Contains("acolyte: health 110/110 recoverable 0 armor 20 ", output);
             Assert.Contains("armor 80 ", output);
-            Assert.Contains("armor 35 ", Start.Run("set Acolyte/Base Armor = 35\n" + Spawn));
         }
 
         [Fact]

@@ -11,9 +11,6 @@ namespace BepInEx
     {
         public BepInIncompatibility(string IncompatibilityGUID)
         {
-            this.IncompatibilityGUID = IncompatibilityGUID;
         }
-
-        public string IncompatibilityGUID { get; protected set; }
     }
 }

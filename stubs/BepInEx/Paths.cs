@@ -6,7 +6,7 @@ namespace BepInEx
 {
     /// <summary>
     /// The loader's folders. A host sets them before it creates plug-ins. Each folder not set
-    /// explicitly lies under BepInExRootPath (config, cache, plugins), and BepInExRootPath itself
+    /// explicitly lies under BepInExRootPath (config, cache), and BepInExRootPath itself
     /// defaults to a BepInEx folder beside the running program.
     /// </summary>
     public static class Paths
@@ -14,7 +14,6 @@ namespace BepInEx
         private static string root;
         private static string config;
         private static string cache;
-        private static string plugins;
 
         public static string BepInExRootPath
         {
@@ -34,13 +33,6 @@ namespace BepInEx
         {
             get { return cache ?? Path.Combine(BepInExRootPath, "cache"); }
             set { cache = value; }
-        }
-
-        /// <summary>Where plug-in assemblies are installed.</summary>
-        public static string PluginPath
-        {
-            get { return plugins ?? Path.Combine(BepInExRootPath, "plugins"); }
-            set { plugins = value; }
         }
     }
 }

@@ -13,7 +13,6 @@ namespace RoR2
 
         internal GameObject rootObject;
         internal int modelChildIndex = -1;
-        internal HurtBoxReference hurtBoxReference;
 
         /// <summary>Attaches the effect to a named child of the object's model, by ChildLocator index.</summary>
         public void SetChildLocatorTransformReference(GameObject newRootObject, int newChildIndex)
@@ -24,7 +23,6 @@ namespace RoR2
 
         public void SetHurtBoxReference(HurtBox hurtBox)
         {
-            hurtBoxReference = HurtBoxReference.FromHurtBox(hurtBox);
         }
 
         /// <summary>The child transform set by SetChildLocatorTransformReference, or null.</summary>

@@ -14,25 +14,17 @@ namespace RoR2
         /// <summary>The components of the machine's object that states use.</summary>
         public struct CommonComponentCache
         {
-            public readonly Transform transform;
             public readonly CharacterBody characterBody;
             public readonly CharacterMotor characterMotor;
-            public readonly CharacterDirection characterDirection;
-            public readonly HealthComponent healthComponent;
             public readonly InputBankTest inputBank;
-            public readonly ModelLocator modelLocator;
             public readonly SkillLocator skillLocator;
             public readonly TeamComponent teamComponent;
 
             public CommonComponentCache(GameObject gameObject)
             {
-                transform = gameObject.transform;
                 characterBody = gameObject.GetComponent<CharacterBody>();
                 characterMotor = gameObject.GetComponent<CharacterMotor>();
-                characterDirection = gameObject.GetComponent<CharacterDirection>();
-                healthComponent = gameObject.GetComponent<HealthComponent>();
                 inputBank = gameObject.GetComponent<InputBankTest>();
-                modelLocator = gameObject.GetComponent<ModelLocator>();
                 skillLocator = gameObject.GetComponent<SkillLocator>();
                 teamComponent = gameObject.GetComponent<TeamComponent>();
             }

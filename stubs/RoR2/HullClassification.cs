@@ -4,7 +4,5 @@ namespace RoR2
     public enum HullClassification
     {
         Human,
-        Golem,
-        BeetleQueen,
     }
 }

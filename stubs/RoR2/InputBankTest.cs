@@ -19,11 +19,6 @@ namespace RoR2
                 get { return down && !wasDown; }
             }
 
-            public bool justReleased
-            {
-                get { return !down && wasDown; }
-            }
-
             /// <summary>Takes this step's state; a claim lasts until the button is let go.</summary>
             public void PushState(bool newState)
             {

@@ -8,9 +8,7 @@ namespace RoR2
     [Flags]
     public enum PhysForceFlags : ushort
     {
-        None = 0,
         IgnoreGroundStick = 1,
-        DisableAirControlUntilCollision = 2,
         ResetVelocity = 4,
         MassIsOne = 8,
         DoNotExceed = 16,

@@ -22,14 +22,5 @@ namespace UnityEngine.Networking
                 return view != null ? view.netId : default(NetworkInstanceId);
             }
         }
-
-        public bool hasAuthority
-        {
-            get
-            {
-                var view = myView;
-                return view != null && view.hasAuthority;
-            }
-        }
     }
 }

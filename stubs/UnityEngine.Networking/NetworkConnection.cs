@@ -33,7 +33,7 @@ namespace UnityEngine.Networking
             var writer = new NetworkWriter();
             msg.Serialize(writer);
             if (target == null) return link.Send(msgType, writer.ToArray());
-            target.Receive(msgType, writer.ToArray(), channelId);
+            target.Receive(msgType, writer.ToArray());
             return true;
         }
 
@@ -45,7 +45,7 @@ namespace UnityEngine.Networking
             else if (ReferenceEquals(ClientScene.readyConnection, this)) ClientScene.ClearReady();
         }
 
-        internal void Receive(short msgType, byte[] payload, int channelId)
+        internal void Receive(short msgType, byte[] payload)
         {
             if (handlers == null || !handlers.TryGetValue(msgType, out var handler) || handler == null)
             {
@@ -54,10 +54,8 @@ namespace UnityEngine.Networking
             }
             var netMsg = new NetworkMessage
             {
-                msgType = msgType,
                 conn = this,
                 reader = new NetworkReader(payload),
-                channelId = channelId,
             };
             try
             {

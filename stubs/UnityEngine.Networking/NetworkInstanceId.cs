@@ -23,9 +23,5 @@ namespace UnityEngine.Networking
         public override int GetHashCode() => (int)m_Value;
 
         public override string ToString() => m_Value.ToString();
-
-        public static bool operator ==(NetworkInstanceId a, NetworkInstanceId b) => a.m_Value == b.m_Value;
-
-        public static bool operator !=(NetworkInstanceId a, NetworkInstanceId b) => a.m_Value != b.m_Value;
     }
 }

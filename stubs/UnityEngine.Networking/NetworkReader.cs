@@ -20,10 +20,6 @@ namespace UnityEngine.Networking
             m_Length = m_Buffer.Length;
         }
 
-        public NetworkReader(NetworkWriter writer) : this(writer.ToArray())
-        {
-        }
-
         private ReadOnlySpan<byte> Take(int count)
         {
             if (count < 0 || m_Position + count > m_Length)
@@ -35,11 +31,7 @@ namespace UnityEngine.Networking
 
         public byte ReadByte() => Take(1)[0];
 
-        public sbyte ReadSByte() => (sbyte)Take(1)[0];
-
         public bool ReadBoolean() => Take(1)[0] != 0;
-
-        public short ReadInt16() => BinaryPrimitives.ReadInt16LittleEndian(Take(2));
 
         public ushort ReadUInt16() => BinaryPrimitives.ReadUInt16LittleEndian(Take(2));
 
@@ -47,13 +39,7 @@ namespace UnityEngine.Networking
 
         public uint ReadUInt32() => BinaryPrimitives.ReadUInt32LittleEndian(Take(4));
 
-        public long ReadInt64() => BinaryPrimitives.ReadInt64LittleEndian(Take(8));
-
-        public ulong ReadUInt64() => BinaryPrimitives.ReadUInt64LittleEndian(Take(8));
-
         public float ReadSingle() => BinaryPrimitives.ReadSingleLittleEndian(Take(4));
-
-        public double ReadDouble() => BinaryPrimitives.ReadDoubleLittleEndian(Take(8));
 
         public string ReadString()
         {
@@ -84,12 +70,6 @@ namespace UnityEngine.Networking
         {
             var id = ReadNetworkId();
             return id.IsEmpty() ? null : ClientScene.FindLocalObject(id);
-        }
-
-        public NetworkIdentity ReadNetworkIdentity()
-        {
-            var id = ReadNetworkId();
-            return id.IsEmpty() ? null : ClientScene.FindLocalIdentity(id);
         }
     }
 }

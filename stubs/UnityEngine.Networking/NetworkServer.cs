@@ -96,12 +96,6 @@ namespace UnityEngine.Networking
             s_Objects[identity.netId.Value] = identity;
         }
 
-        public static GameObject FindLocalObject(NetworkInstanceId netId)
-        {
-            var identity = FindLocalIdentity(netId);
-            return identity != null ? identity.gameObject : null;
-        }
-
         internal static NetworkIdentity FindLocalIdentity(NetworkInstanceId netId)
         {
             if (!s_Objects.TryGetValue(netId.Value, out var identity)) return null;

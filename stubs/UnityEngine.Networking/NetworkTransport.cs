@@ -271,7 +271,7 @@ namespace UnityEngine.Networking
                 return true;
             }
             if (next.msgType == NetworkTransport.ReadyType) connection.isReady = true;
-            else connection.Receive(next.msgType, next.payload, 0);
+            else connection.Receive(next.msgType, next.payload);
             return true;
         }
 

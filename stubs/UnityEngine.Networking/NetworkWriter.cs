@@ -38,11 +38,9 @@ namespace UnityEngine.Networking
 
         public void Write(byte value) => Reserve(1)[0] = value;
 
-        public void Write(sbyte value) => Reserve(1)[0] = (byte)value;
 
         public void Write(bool value) => Reserve(1)[0] = value ? (byte)1 : (byte)0;
 
-        public void Write(short value) => BinaryPrimitives.WriteInt16LittleEndian(Reserve(2), value);
 
         public void Write(ushort value) => BinaryPrimitives.WriteUInt16LittleEndian(Reserve(2), value);
 
@@ -50,13 +48,10 @@ namespace UnityEngine.Networking
 
         public void Write(uint value) => BinaryPrimitives.WriteUInt32LittleEndian(Reserve(4), value);
 
-        public void Write(long value) => BinaryPrimitives.WriteInt64LittleEndian(Reserve(8), value);
 
-        public void Write(ulong value) => BinaryPrimitives.WriteUInt64LittleEndian(Reserve(8), value);
 
         public void Write(float value) => BinaryPrimitives.WriteSingleLittleEndian(Reserve(4), value);
 
-        public void Write(double value) => BinaryPrimitives.WriteDoubleLittleEndian(Reserve(8), value);
 
         // A ushort byte count followed by the UTF-8 bytes; null is written as an empty string.
         public void Write(string value)

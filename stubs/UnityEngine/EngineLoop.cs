@@ -74,7 +74,6 @@ namespace UnityEngine
             // Messages from another process (in step with it, see NetworkTransport).
             Networking.NetworkTransport.BeginFrame();
             float scaled = deltaTime * Time.timeScale;
-            Time.deltaTime = scaled;
 
             GUI.labels.Clear();
             RunStarts();
@@ -89,7 +88,6 @@ namespace UnityEngine
                 fixedAccumulator -= step;
                 Time.fixedTimeValue += step;
                 Time.inFixedStep = true;
-                Time.deltaTime = step;
                 try
                 {
                     RunStarts();
@@ -98,7 +96,6 @@ namespace UnityEngine
                 finally
                 {
                     Time.inFixedStep = false;
-                    Time.deltaTime = scaled;
                 }
             }
 

@@ -23,8 +23,6 @@ namespace UnityEngine
 
         public Transform transform => transformComponent;
 
-        public GameObject gameObject => this;
-
         public bool activeSelf => selfActive;
 
         public bool activeInHierarchy
@@ -82,8 +80,6 @@ namespace UnityEngine
         internal int IndexOfComponent(Component component) => components.IndexOf(component);
 
         internal Component ComponentAt(int index) => index >= 0 && index < components.Count ? components[index] : null;
-
-        internal List<Component> ComponentList => components;
 
         public T GetComponent<T>() => (T)(object)FindComponent(typeof(T));
 

@@ -13,7 +13,6 @@ namespace UnityEngine
         private BoneWeight[] boneWeightData = Array.Empty<BoneWeight>();
         private Matrix4x4[] bindposeData = Array.Empty<Matrix4x4>();
         private bool readable = true;
-        private Bounds meshBounds;
 
         public Mesh()
         {
@@ -41,8 +40,6 @@ namespace UnityEngine
 
         public bool isReadable => readable;
 
-        public Bounds bounds => meshBounds;
-
         public uint GetIndexCount(int submesh) => (uint)subMeshIndices[submesh].Length;
 
         public void GetVertices(List<Vector3> vertices)
@@ -51,20 +48,9 @@ namespace UnityEngine
             vertices.AddRange(vertexData);
         }
 
+        // Nothing here reads a mesh's bounds, so none are kept.
         public void RecalculateBounds()
         {
-            if (vertexData.Length == 0)
-            {
-                meshBounds = new Bounds();
-                return;
-            }
-            Vector3 min = vertexData[0], max = vertexData[0];
-            foreach (var v in vertexData)
-            {
-                min = new Vector3(Math.Min(min.x, v.x), Math.Min(min.y, v.y), Math.Min(min.z, v.z));
-                max = new Vector3(Math.Max(max.x, v.x), Math.Max(max.y, v.y), Math.Max(max.z, v.z));
-            }
-            meshBounds = Bounds.FromMinMax(min, max);
         }
 
         internal override void AfterClone()

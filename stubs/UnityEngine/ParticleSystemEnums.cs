@@ -4,14 +4,12 @@ namespace UnityEngine
     public enum ParticleSystemSimulationSpace
     {
         Local = 0,
-        World = 1,
         Custom = 2
     }
 
     public enum ParticleSystemStopBehavior
     {
-        StopEmittingAndClear = 0,
-        StopEmitting = 1
+        StopEmittingAndClear = 0
     }
 
     public enum ParticleSystemScalingMode

@@ -6,15 +6,12 @@ namespace UnityEngine
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain)
         {
             Resize(width, height);
-            format = textureFormat;
         }
 
         // Used when a bundle creates the texture.
         private Texture2D()
         {
         }
-
-        internal TextureFormat format { get; private set; } = TextureFormat.RGBA32;
 
         public void SetPixels32(Color32[] colors)
         {

@@ -14,8 +14,6 @@ namespace UnityEngine
 
         public static float fixedTime => (float)fixedTimeValue;
 
-        public static float deltaTime { get; internal set; }
-
         public static float fixedDeltaTime { get; set; } = 1f / 60f;
 
         public static float timeScale { get; set; } = 1f;

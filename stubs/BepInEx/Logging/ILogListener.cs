@@ -2,7 +2,7 @@
 namespace BepInEx.Logging
 {
     /// <summary>
-    /// Receives every message of every source in Logger.Sources once it is in Logger.Listeners.
+    /// Receives every message of every source Logger creates once it is in Logger.Listeners.
     /// </summary>
     public interface ILogListener
     {

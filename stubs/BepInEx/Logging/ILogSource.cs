@@ -1,6 +1,4 @@
 // Stand-in for BepInEx.Logging.ILogSource (the BepInEx loader is not available here).
-using System;
-
 namespace BepInEx.Logging
 {
     /// <summary>
@@ -9,7 +7,5 @@ namespace BepInEx.Logging
     public interface ILogSource
     {
         string SourceName { get; }
-
-        event EventHandler<LogEventArgs> LogEvent;
     }
 }

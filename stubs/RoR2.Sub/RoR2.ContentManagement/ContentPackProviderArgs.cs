@@ -1,21 +1,16 @@
 // Stand-in for the game's RoR2.ContentManagement step arguments LoadStaticContentAsyncArgs,
 // GetContentPackAsyncArgs and FinalizeAsyncArgs (the game is not available here).
-using UnityEngine;
-
 namespace RoR2.ContentManagement
 {
     /// <summary>Arguments of <see cref="IContentPackProvider.LoadStaticContentAsync"/>.</summary>
     public class LoadStaticContentAsyncArgs
     {
-        internal float progress;
-
         internal LoadStaticContentAsyncArgs()
         {
         }
 
         public void ReportProgress(float progress)
         {
-            this.progress = Mathf.Clamp01(progress);
         }
     }
 
@@ -23,7 +18,6 @@ namespace RoR2.ContentManagement
     public class GetContentPackAsyncArgs
     {
         public readonly ContentPack output;
-        internal float progress;
 
         internal GetContentPackAsyncArgs(ContentPack output)
         {
@@ -32,22 +26,18 @@ namespace RoR2.ContentManagement
 
         public void ReportProgress(float progress)
         {
-            this.progress = Mathf.Clamp01(progress);
         }
     }
 
     /// <summary>Arguments of <see cref="IContentPackProvider.FinalizeAsync"/>.</summary>
     public class FinalizeAsyncArgs
     {
-        internal float progress;
-
         internal FinalizeAsyncArgs()
         {
         }
 
         public void ReportProgress(float progress)
         {
-            this.progress = Mathf.Clamp01(progress);
         }
     }
 }

@@ -10,8 +10,6 @@ namespace RoR2.ContentManagement
     /// </summary>
     public interface IContentPackProvider
     {
-        string identifier { get; }
-
         IEnumerator LoadStaticContentAsync(LoadStaticContentAsyncArgs args);
 
         IEnumerator GenerateContentPackAsync(GetContentPackAsyncArgs args);

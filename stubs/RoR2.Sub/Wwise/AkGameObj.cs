@@ -2,25 +2,18 @@
 using UnityEngine;
 
 /// <summary>
-/// Makes its GameObject a sound emitter: it registers with the sound engine and reports its
-/// position.
+/// Makes its GameObject a sound emitter; the sounds it posts are kept by AkSoundEngine.
 /// </summary>
 public class AkGameObj : MonoBehaviour
 {
     public bool forceUpdateEveryFrame;
 
-    private bool registered;
-    private Vector3 reportedPosition;
-
     public AKRESULT Register()
     {
-        if (!AkSoundEngine.IsInitialized()) return AKRESULT.AK_Fail;
-        registered = true;
-        return AKRESULT.AK_Success;
+        return AkSoundEngine.IsInitialized() ? AKRESULT.AK_Success : AKRESULT.AK_Fail;
     }
 
     public void SetPosition()
     {
-        reportedPosition = transform.position;
     }
 }

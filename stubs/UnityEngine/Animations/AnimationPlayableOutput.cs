@@ -10,7 +10,7 @@ namespace UnityEngine.Animations
 
         public static AnimationPlayableOutput Create(PlayableGraph graph, string name, Animator target)
         {
-            var output = new PlayableGraph.Output { name = name, target = target };
+            var output = new PlayableGraph.Output { target = target };
             if (graph.IsValid()) graph.data.outputs.Add(output);
             return new AnimationPlayableOutput { output = output };
         }

@@ -7,7 +7,6 @@ namespace UnityEngine.Playables
     {
         internal sealed class Data
         {
-            public string name;
             public bool valid = true;
             public bool playing;
             public DirectorUpdateMode updateMode = DirectorUpdateMode.GameTime;
@@ -18,7 +17,6 @@ namespace UnityEngine.Playables
         // An animation output: the Animator it poses and the clip playable it takes the pose from.
         internal sealed class Output
         {
-            public string name;
             public Animator target;
             public PlayableHandle.Data source;
         }
@@ -29,7 +27,7 @@ namespace UnityEngine.Playables
 
         public static PlayableGraph Create(string name)
         {
-            var d = new Data { name = name };
+            var d = new Data();
             liveGraphs.Add(d);
             return new PlayableGraph { data = d };
         }
