@@ -131,18 +131,8 @@ public sealed class VisualReplica : IDisposable {
         public Vector3 p, s; public Quaternion q;
         public static Pose Of(Transform t) => new Pose { p = t.localPosition, q = t.localRotation, s = t.localScale };
         // Weight 0 gives a, 1 gives b.
-        public static Pose Mix(Pose a, Pose b, float w) => new Pose { p = Vector3.Lerp(a.p, b.p, w), q = Turn(a.q, b.q, w), s = Vector3.Lerp(a.s, b.s, w) };
+        public static Pose Mix(Pose a, Pose b, float w) => new Pose { p = Vector3.Lerp(a.p, b.p, w), q = Quaternion.Lerp(a.q, b.q, w), s = Vector3.Lerp(a.s, b.s, w) };
         public void To(Transform t) { t.localPosition = p; t.localRotation = q; t.localScale = s; }
-        /// <summary>
-        /// Normalized lerp along the shorter arc. For blend weights it is indistinguishable from a
-        /// slerp; w=1 gives b, or -b, the same rotation.
-        /// </summary>
-        static Quaternion Turn(Quaternion a, Quaternion b, float w) {
-            float u = 1f - w, k = a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w < 0f ? -w : w;
-            var q = new Quaternion(u * a.x + k * b.x, u * a.y + k * b.y, u * a.z + k * b.z, u * a.w + k * b.w);
-            float n = Mathf.Sqrt(q.x * q.x + q.y * q.y + q.z * q.z + q.w * q.w);
-            return n < 1e-6f ? b : new Quaternion(q.x / n, q.y / n, q.z / n, q.w / n);
-        }
     }
     sealed class Bone { public Transform native, copy; public Pose entry, held; }
     sealed class Shown { public Renderer native, copy; public bool enabled; }

@@ -44,6 +44,14 @@ namespace UnityEngine
 
         internal static float Dot(Quaternion a, Quaternion b) => a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w;
 
+        // t is clamped to 0..1; the blend takes the shorter arc and is normalized afterwards.
+        public static Quaternion Lerp(Quaternion a, Quaternion b, float t)
+        {
+            t = Mathf.Clamp01(t);
+            float u = 1f - t, k = Dot(a, b) < 0f ? -t : t;
+            return new Quaternion(u * a.x + k * b.x, u * a.y + k * b.y, u * a.z + k * b.z, u * a.w + k * b.w).Normalized();
+        }
+
         public static Quaternion Inverse(Quaternion rotation)
         {
             float n = Dot(rotation, rotation);
