@@ -139,8 +139,8 @@ namespace Tests
         }
 
         // Issue 4: the claw and the dash show a replica in place of her hidden model, her item
-        // display follows its bones (half a metre ahead, with the replica), and both restore her model after their exit blend. The
-        // dash tags no one, so nothing is popped.
+        // display follows its bones (half a metre ahead, with the replica), and both restore her
+        // model after their exit blend. The dash tags no one, so nothing is popped.
         [Fact]
         public void FinishersShowAReplicaAndRestoreHerModel()
         {

@@ -8,15 +8,14 @@ namespace Tests
 
         // J7: the orb deals the configured % of her damage (12), sprint survives the cast, and 10%
         // of the damage dealt heals her (regen adds 0.5 over the 30 frames).
-        [Theory]
-        [InlineData("", "Lemurian: health 240/300", "acolyte: health 74.87/110")]
-        public void SacrificeDealsTheSettingKeepsSprintAndHealsATenth(string setting, string lemurian, string acolyte)
+        [Fact]
+        public void SacrificeDealsTheSettingKeepsSprintAndHealsATenth()
         {
-            string output = Start.Run(setting + Arena + "damage acolyte 50\npress sprint\nstep 2\nprint acolyte\n"
+            string output = Start.Run(Arena + "damage acolyte 50\npress sprint\nstep 2\nprint acolyte\n"
                 + "press special\nstep 30\nprint acolyte\nprint Lemurian\n");
             Assert.Contains("acolyte: health 68.37/110 recoverable 0 armor 20 move 10.15", output);
-            Assert.Contains(lemurian, output);
-            Assert.Contains(acolyte + " recoverable 0 armor 20 move 10.15", output);
+            Assert.Contains("Lemurian: health 240/300", output);
+            Assert.Contains("acolyte: health 74.87/110 recoverable 0 armor 20 move 10.15", output);
         }
 
         // J8: hits are rejected only while the dash travels to the thrown weapon, for both the
