@@ -35,6 +35,14 @@ namespace AcolyteAnimationTest
             }
             installed = false;
             GlobalEventManager.onServerDamageDealt -= Dealt;
+            // Every counter this class raised is lowered again, so the decay resumes.
+            foreach (var b in drainHeld.Keys)
+            {
+                if (b && b.healthComponent)
+                {
+                    b.healthComponent.regainableHealthDepleteDisabledCounter--;
+                }
+            }
             drainHeld.Clear();
         }
         public static float Fraction(CharacterBody b)

@@ -97,7 +97,10 @@ namespace AcolyteAnimationTest
                 for (int n = 0; n < s.Length; n++)
                 {
                     var tr = s[n];
-                    if (tr) p[n] = new Pose { p = tr.localPosition, r = tr.localRotation, s = tr.localScale };
+                    // The copy's root has no parent, so the source root's pose is kept in world
+                    // space; the children keep theirs relative to their parents.
+                    if (tr) p[n] = n == 0 ? new Pose { p = tr.position, r = tr.rotation, s = tr.lossyScale }
+                        : new Pose { p = tr.localPosition, r = tr.localRotation, s = tr.localScale };
                 }
                 f.poses[k] = p;
             }

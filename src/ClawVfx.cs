@@ -360,7 +360,7 @@ namespace AcolyteAnimationTest {
             // after t.End.
             var claw = p >= t.Start && tail < Tail;
             if (claw && SlashPresentations == 0) SlashPresentations = 1;
-            if (active) PlaceSlashes(HandCentre, HandFrame);
+            if (active) { PlaceSlashes(HandCentre, HandFrame); tailPlaced = false; }
             else if (p >= t.End && !tailPlaced) { PlaceSlashes(model.position + sweep.Centres[sweep.Centres.Length - 1],
                 Quaternion.LookRotation(Vector3.ProjectOnPlane(sweep.EndForward, sweep.Normal), sweep.Normal) * Quaternion.AngleAxis(alignment, Vector3.forward)); tailPlaced = true; }
             // During the swing the age runs from .005 to .16 with motion. Afterwards it keeps

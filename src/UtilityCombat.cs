@@ -190,7 +190,7 @@ namespace AcolyteAnimationTest {
       Layout = "stab=" + (radius * 2f).ToString("0.0") + "x" + width.ToString("0.0") + "x" +
         (tip - back).ToString("0.0") + "m sweepBoxes=" + boxes.Count +
         " jumpBoxWidth=" + mouthHeight.ToString("0.0") + " modelScale=" + modelScale.ToString("0.00") +
-        " pullTo=" + this.pullForward + "m ahead/" + this.pullHeight + "m up upward=x" + upward +
+        " pullTo=" + this.pullForward + "m ahead/" + this.pullHeight + "m up upward=x" + this.upward +
         " largeEnemies=x" + large + " damage=" + dmg;
       } catch {
         Dispose();

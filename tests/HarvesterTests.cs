@@ -60,7 +60,8 @@ namespace Tests
         {
             string output = Start.Run(Spawn + "damage acolyte 30\nsouls acolyte 7\nstep 477\nprint acolyte\nstep 10\nprint acolyte\n"
                 + "step 120\npress special\nstep 2\nprint acolyte\ndamage acolyte 30\nstep 60\nprint acolyte\n"
-                + "souls acolyte 7\nstep 806\nprint acolyte\nstep 10\nprint acolyte\nstep 40\nprint acolyte\ndamage acolyte 30\nstep 60\nprint acolyte\n");
+                + "souls acolyte 7\nstep 806\nprint acolyte\nstep 10\nprint acolyte\nstep 40\nprint acolyte\ndamage acolyte 30\nstep 60\nprint acolyte\n"
+                + "unload\nstep 60\nprint acolyte\n");
             Assert.Contains("recoverable 0 armor 60 move 7 attack speed 1 at (0, 0, 0) buffs [] primary 1/1 cd 0 utility 1/1 cd 6 special 1/1 cd 0 souls 0 Harvester form, litany left 6.07 s", output);
             Assert.Contains("move 7.7 attack speed 1 at (0, 0, 0) buffs [Reap what you sow (pink)x1] primary 1/1 cd 0 utility 1/1 cd 6 special 1/1 cd 0 souls 0 Harvester form, litany left 5.9 s", output);
             Assert.Contains("Reap what you sow (pink)x1] primary 1/1 cd 0 utility 1/1 cd 6 special 1/1 cd 0 souls 0 Harvester form, litany left 0.58 s", output);
@@ -71,6 +72,8 @@ namespace Tests
             // Red after a full Litany: 38 s, +20% speed, 40%.
             Assert.Matches(@"armor 20 move 8\.4 attack speed 1 at \(0, 0, 0\) buffs \[Reap what you sowx1 \(1 timed, longest 37\.\d+ s\)\]", output);
             Assert.Contains("recoverable 10 armor 20 move 8.4", output);
+            // Once the plug-in is gone, the Brand holds the recoverable health no longer.
+            Assert.Matches(@"plug-in destroyed\nacolyte: health [\d.]+/110 recoverable 4\.41 ", output);
         }
 
         [Fact]

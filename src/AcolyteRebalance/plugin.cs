@@ -559,9 +559,9 @@ namespace AcolyteRebalance
     {
         /// <summary>
         /// Returning false skips the game's FixedUpdate for every instance, leaving stack handling
-        /// to GraceAttackSpeed.
+        /// to GraceAttackSpeed; when the heal transpiler found no pattern, native Grace runs.
         /// </summary>
-        private static bool Prefix() { return false; }
+        private static bool Prefix() { return !GraceHealPatch.Ready; }
     }
 
     [HarmonyPatch(typeof(CharacterBody), "UpdateBuffs")]
