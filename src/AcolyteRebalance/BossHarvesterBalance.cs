@@ -138,7 +138,7 @@ namespace AcolyteRebalance
         {
             // The primary projectile is recognised by catalog index. An unregistered prefab gives
             // a negative index and nothing is changed.
-            GameObject primary = (GameObject)(EntityStates.LilReaper.SlashStorm.projectilePrefab);
+            GameObject primary = EntityStates.LilReaper.SlashStorm.projectilePrefab;
             if (primary == null || __instance.owner == null) return;
             int primaryIndex = ProjectileCatalog.GetProjectileIndex(primary);
             // Only Acolyte-owned primary shots lose the flag, in either form, since the check uses

@@ -249,7 +249,7 @@ namespace AcolyteRebalance
         /// A missing or throwing provider, NaN or infinity gives the default d; other values are
         /// clamped to min..max. Example: -5 armor reads 0.
         /// </summary>
-        private static float V(Func<float> e, float d, float min, float max) { if (e == null) return d; float v; try { v = e(); } catch { return d; } return float.IsNaN(v) || float.IsInfinity(v) ? d : Math.Max(min, Math.Min(max, v)); }
+        private static float V(Func<float> provider, float d, float min, float max) { if (provider == null) return d; float v; try { v = provider(); } catch { return d; } return float.IsNaN(v) || float.IsInfinity(v) ? d : Math.Max(min, Math.Min(max, v)); }
         public static float AcolyteArmor { get { return V(armor, DefaultArmor, 0f, 1000f); } }
         /// <summary>
         /// Cooldowns are clamped between .5 and 60.

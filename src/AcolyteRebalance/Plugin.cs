@@ -262,20 +262,20 @@ namespace AcolyteRebalance
                 Plugin.Log.LogError("Armour correction disabled: expected one verified Favor armour contribution. Original stat calculation retained.");
                 return list;
             }
-            int add = anchors[0];
-            CodeInstruction method = new CodeInstruction(OpCodes.Call, AccessTools.Method(typeof(AcolytePassiveArmorPatch), nameof(AdjustBonus)));
+            int bonus = anchors[0];
+            CodeInstruction adjust = new CodeInstruction(OpCodes.Call, AccessTools.Method(typeof(AcolytePassiveArmorPatch), nameof(AdjustBonus)));
             // Any exception block that ends on the 20 constant is moved onto the injected call, so
             // the block closes after the adjustment rather than between the constant and its use.
             // Walking backwards and inserting at index 0 keeps the markers in their order.
-            for (int i = list[add].blocks.Count - 1; i >= 0; i--) if (list[add].blocks[i].blockType == ExceptionBlockType.EndExceptionBlock)
+            for (int i = list[bonus].blocks.Count - 1; i >= 0; i--) if (list[bonus].blocks[i].blockType == ExceptionBlockType.EndExceptionBlock)
                 {
-                    method.blocks.Insert(0, list[add].blocks[i]);
-                    list[add].blocks.RemoveAt(i);
+                    adjust.blocks.Insert(0, list[bonus].blocks[i]);
+                    list[bonus].blocks.RemoveAt(i);
                 }
             // The call replaces the 20 with AdjustBonus(20, this). The 0 branch jumps past it and
             // is never adjusted.
-            list.Insert(add + 1, new CodeInstruction(OpCodes.Ldarg_0));
-            list.Insert(add + 2, method);
+            list.Insert(bonus + 1, new CodeInstruction(OpCodes.Ldarg_0));
+            list.Insert(bonus + 2, adjust);
             Ready = true;
             return list;
         }
@@ -428,9 +428,9 @@ namespace AcolyteRebalance
             // A zero or negative heal, a null body, or a non-positive level max health all give 0
             // stacks.
             if (heal <= Mathf.Epsilon || body == null) return 0;
-            float regen = body.baseMaxHealth + body.levelMaxHealth * (body.level - 1f);
-            if (regen <= 0f) return 0;
-            float attack = heal / regen * 100f * ConvertHealingToAttackSpeedBehavior.healPercentToAttackSpeedConversion;
+            float maxHealth = body.baseMaxHealth + body.levelMaxHealth * (body.level - 1f);
+            if (maxHealth <= 0f) return 0;
+            float attack = heal / maxHealth * 100f * ConvertHealingToAttackSpeedBehavior.healPercentToAttackSpeedConversion;
             float pool = body.GetBuffCount(Buff) / Fraction + attack / 2f - 50f;
             float divisor = 1f + Mathf.Max(0f, pool * 0.01f * 5f);
             float equivalents = attack / divisor;

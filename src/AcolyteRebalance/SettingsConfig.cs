@@ -341,13 +341,13 @@ namespace AcolyteRebalance
                 || !Plugin.IsAcolyteBody(__instance.body)) { return; }
 
             CharacterBody body = __instance.body;
-            EntityStateMachine body_state = EntityStateMachine.FindByCustomName(body.gameObject, "Body");
+            EntityStateMachine bodyMachine = EntityStateMachine.FindByCustomName(body.gameObject, "Body");
             // A queued state means the dash is about to end, so it gets no cover.
-            if (body_state == null || body_state.destroying || body_state.HasPendingState()) { return; }
+            if (bodyMachine == null || bodyMachine.destroying || bodyMachine.HasPendingState()) { return; }
             // A null state gives a null type, which counts as no dash.
-            if (!IsUtilityDash(body_state.state?.GetType())) { return; }
+            if (!IsUtilityDash(bodyMachine.state?.GetType())) { return; }
 
-            BladeDash state = (BladeDash)body_state.state;
+            BladeDash state = (BladeDash)bodyMachine.state;
             // Without a target name there is no weapon to travel to.
             if (string.IsNullOrEmpty(state.targetProjectileFindableName)) { return; }
 
@@ -355,7 +355,7 @@ namespace AcolyteRebalance
             // Within BladeDash.minDistance of the weapon counts as arrived.
             bool close = projectile != null
                 && (projectile.transform.position - body.transform.position).magnitude <= BladeDash.minDistance;
-            if (GameplayRules.ProtectUtilityTravel(NetworkServer.active, __instance.alive, true, projectile != null, body_state.HasPendingState(), close))
+            if (GameplayRules.ProtectUtilityTravel(NetworkServer.active, __instance.alive, true, projectile != null, bodyMachine.HasPendingState(), close))
             {
                 damageInfo.rejected = true;
             }
