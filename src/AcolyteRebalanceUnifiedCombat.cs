@@ -379,7 +379,7 @@ namespace AcolyteAnimationTest
         // the two known remap ramps are replaced with red/pink gradients
         private static Texture2D beetleRed, healingRed, beetlePink, healingPink;
 
-        private static int P(bool pink) => pink ? 1 : 0;
+        private static int ShadeIndex(bool pink) => pink ? 1 : 0;
 
         private static Texture2D Ramp(string name, Func<int, Color32> f)
         {
@@ -426,7 +426,7 @@ namespace AcolyteAnimationTest
         private static Texture2D RedCopy(Texture src, bool pink)
         {
             if (!src) return null;
-            if (generic[P(pink)].TryGetValue(src, out var cached)) return cached;
+            if (textureCopies[ShadeIndex(pink)].TryGetValue(src, out var cached)) return cached;
             Texture2D copy = null;
             RenderTexture rt = null;
             var previous = RenderTexture.active;
@@ -464,7 +464,7 @@ namespace AcolyteAnimationTest
             }
             // Cached per shade, keyed by the source texture. A cached null makes RedTexture leave
             // the original in place.
-            generic[P(pink)][src] = copy;
+            textureCopies[ShadeIndex(pink)][src] = copy;
             return copy;
         }
 
@@ -483,7 +483,7 @@ namespace AcolyteAnimationTest
         {
             if (!m) return m;
             // A cached copy that has since been destroyed fails the test and is rebuilt.
-            if (cache[P(pink)].TryGetValue(m, out var hit) && hit) return hit;
+            if (cache[ShadeIndex(pink)].TryGetValue(m, out var hit) && hit) return hit;
             // The material is copied, so the source asset keeps its colours.
             var r = new Material(m) { name = m.name + (pink ? " (ACS pink)" : " (ACS red)") };
             if (r.HasProperty("_RemapTex"))
@@ -509,9 +509,9 @@ namespace AcolyteAnimationTest
             RedTexture(r, "_MainTex", pink);
             // The sacrifice-stars materials are tinted from their red channel;
             // every other material gets the green gate.
-            var masterCourse = m.name.StartsWith("matAcoSacrificeStars", System.StringComparison.Ordinal);
-            if (r.HasProperty("_Color") && !masterCourse) r.SetColor("_Color", Recolor(r.GetColor("_Color"), pink));
-            if (masterCourse && r.HasProperty("_Color"))
+            var sacrificeStars = m.name.StartsWith("matAcoSacrificeStars", System.StringComparison.Ordinal);
+            if (r.HasProperty("_Color") && !sacrificeStars) r.SetColor("_Color", Recolor(r.GetColor("_Color"), pink));
+            if (sacrificeStars && r.HasProperty("_Color"))
             {
                 var c = r.GetColor("_Color");
                 // Example: c.r = 0.8 gives red (0.8, 0.12, 0.096) or pink (0.8, 0.4, 0.56).
@@ -519,7 +519,7 @@ namespace AcolyteAnimationTest
                     ? new Color(c.r, c.r * 0.5f, c.r * 0.7f, c.a)
                     : new Color(c.r, c.r * 0.15f, c.r * 0.12f, c.a));
             }
-            cache[P(pink)][m] = r;
+            cache[ShadeIndex(pink)][m] = r;
             return r;
         }
 
@@ -606,14 +606,14 @@ namespace AcolyteAnimationTest
                 foreach (var v in dict.Values) if (v) UnityEngine.Object.Destroy(v);
                 dict.Clear();
             }
-            foreach (var dict in generic)
+            foreach (var dict in textureCopies)
             {
                 foreach (var v in dict.Values) if (v) UnityEngine.Object.Destroy(v);
                 dict.Clear();
             }
         }
 
-        private static readonly Dictionary<Texture, Texture2D>[] generic =
+        private static readonly Dictionary<Texture, Texture2D>[] textureCopies =
         {
             new Dictionary<Texture, Texture2D>(),
             new Dictionary<Texture, Texture2D>()

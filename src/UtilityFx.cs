@@ -48,7 +48,7 @@ namespace AcolyteAnimationTest
                 SlashSpin = UtilityFxScale.Spin(s.SlashSpin),
                 SlashHeight = UtilityFxScale.Height(s.SlashHeight),
                 StabSlash = UtilityFxScale.Clamp(s.StabSlash, UtilityFxScale.DefaultStabSlash),
-                SlashTilt = UtilityFxScale.Spin(float.IsNaN(s.SlashTilt) ? 0f : s.SlashTilt),
+                SlashTilt = UtilityFxScale.Spin(float.IsNaN(s.SlashTilt) ? UtilityFxScale.DefaultSlashTilt : s.SlashTilt),
                 JavelinSounds = s.JavelinSounds
             };
         }
@@ -264,14 +264,14 @@ namespace AcolyteAnimationTest
             var data = new EffectData { origin = position, rotation = rotation, scale = scale };
             if (index >= 0) data.SetChildLocatorTransformReference(body.gameObject, index);
             var component = prefab.GetComponent<EffectComponent>();
-            bool proper = component && component.applyScale;
+            bool appliesScale = component && component.applyScale;
             // scaleLogged is static, so each prefab name is logged once per process, not once per
             // ability use.
             if (scaleLogged.Add(prefab.name))
-                log?.Invoke("UTILITY_FX " + prefab.name + " at " + (muzzleName ?? "position") + " x" + scale.ToString() + (proper ? " (EffectData scale)" : " (scaled copy: prefab ignores EffectData scale)"));
+                log?.Invoke("UTILITY_FX " + prefab.name + " at " + (muzzleName ?? "position") + " x" + scale.ToString() + (appliesScale ? " (EffectData scale)" : " (scaled copy: prefab ignores EffectData scale)"));
             // EffectData scale is used only when the prefab's EffectComponent applies it.
             // Otherwise a scaled copy is instantiated and destroyed after 5 s.
-            if (proper)
+            if (appliesScale)
             {
                 EffectManager.SpawnEffect(prefab, data, false);
                 return;
@@ -546,15 +546,15 @@ namespace AcolyteAnimationTest
             // Priority runs sacrifice, then a strike combo, then utility, then primary. Nothing
             // can cancel before F.Cancel.
             if (t < F.Cancel) return UtilityCancel.None;
-            bool primary = SacrificeLate && !LateTried || SacrificeEarly && !EarlyTried;
-            if (primary) return UtilityCancel.Sacrifice;
+            bool sacrifice = SacrificeLate && !LateTried || SacrificeEarly && !EarlyTried;
+            if (sacrifice) return UtilityCancel.Sacrifice;
             // invert swaps which held mobility key maps to JumpStrike and which to SprintStrike.
-            bool wantMobility = invert ? Sprint : Jump;
-            bool wantSwap = invert ? Jump : Sprint;
+            bool wantJumpStrike = invert ? Sprint : Jump;
+            bool wantSprintStrike = invert ? Jump : Sprint;
             if (primaryHeld && primaryReady)
             {
-                if (wantMobility) return UtilityCancel.JumpStrike;
-                if (wantSwap) return UtilityCancel.SprintStrike;
+                if (wantJumpStrike) return UtilityCancel.JumpStrike;
+                if (wantSprintStrike) return UtilityCancel.SprintStrike;
             }
             if (utilityReady && (utilityHeld || UtilityBuffered)) return UtilityCancel.Utility;
             return primaryHeld || PrimaryBuffered ? UtilityCancel.Primary : UtilityCancel.None;
@@ -589,7 +589,7 @@ namespace AcolyteAnimationTest
         public const float MaxPullSpeed = 10f;
         public const float FloatTime = 1f;
         public const float MaxFloatSpeed = 8f;
-        static float F(float v, float fallback = 0)
+        static float Finite(float v, float fallback = 0)
         {
             return float.IsNaN(v) || float.IsInfinity(v) ? fallback : v;
         }
@@ -601,10 +601,10 @@ namespace AcolyteAnimationTest
             float ownerVx, float ownerVz, float follow, bool floating,
             out float vx, out float vy, out float vz)
         {
-            dx = F(dx); dy = F(dy); dz = F(dz); ownerVx = F(ownerVx); ownerVz = F(ownerVz);
+            dx = Finite(dx); dy = Finite(dy); dz = Finite(dz); ownerVx = Finite(ownerVx); ownerVz = Finite(ownerVz);
             // follow is clamped to [0, 3], and NaN or infinity means the default of 1.
-            follow = Math.Max(0f, Math.Min(3f, F(follow, UtilityJump.DefaultFollow)));
-            float up = Math.Max(0.5f, F(rise, 0.5f));
+            follow = Math.Max(0f, Math.Min(3f, Finite(follow, UtilityJump.DefaultFollow)));
+            float up = Math.Max(0.5f, Finite(rise, 0.5f));
             float hx, hz;
             if (floating)
             {
@@ -616,7 +616,7 @@ namespace AcolyteAnimationTest
             }
             else
             {
-                float g = F(gravity, 30f); if (g <= 0) g = 30f;
+                float g = Finite(gravity, 30f); if (g <= 0) g = 30f;
                 vy = (float)Math.Sqrt(2 * g * up);
                 // Unlike UtilityPull, travel here is the full up-and-down flight back to launch
                 // height. For example, g 30 and up 0.5 give vy ≈ 5.477 and travel ≈ 0.365 s, so dx
@@ -648,9 +648,9 @@ namespace AcolyteAnimationTest
         {
             if (boss) return 0f;
             if (champion) return 0.2f;
-            float large10 = float.IsNaN(largeMultiplier) || float.IsInfinity(largeMultiplier)
-                ? 1f : Math.Max(1f, Math.Min(10f, largeMultiplier));
-            return large ? large10 : 1f;
+            float largeScale = float.IsNaN(largeMultiplier) || float.IsInfinity(largeMultiplier)
+                ? DefaultLarge : Math.Max(1f, Math.Min(10f, largeMultiplier));
+            return large ? largeScale : 1f;
         }
 
         public static float Upward(float multiplier)
