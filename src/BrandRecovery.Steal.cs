@@ -36,10 +36,9 @@ namespace AcolyteAnimationTest
             {
                 return;
             }
-            var h = b.healthComponent;
             // The heal comes out of recoverable health, so it never exceeds the pool held now;
             // the orb checks the pool again when it arrives.
-            float amount = Mathf.Min(report.damageDealt * fraction, h.regainableHealth);
+            float amount = Mathf.Min(report.damageDealt * fraction, b.healthComponent.regainableHealth);
             if (amount <= 0f)
             {
                 return;

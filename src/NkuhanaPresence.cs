@@ -49,8 +49,8 @@ namespace AcolyteAnimationTest
             {
                 bool has = Nkuhana.HasItem(b);
                 UnityEngine.Object key = b.master ? (UnityEngine.Object)b.master : b;
-                bool seen;
-                bool had = known.TryGetValue(key, out seen);
+                bool hadItem;
+                bool wasSeen = known.TryGetValue(key, out hadItem);
                 known[key] = has;
                 Glow(b, Nkuhana.Level(b));
                 float start;
@@ -58,7 +58,7 @@ namespace AcolyteAnimationTest
                 // Bursts only on an inventory change where a key already seen without the item now
                 // has it, more than one second after the body started. A first sighting never
                 // bursts.
-                if (allowBurst && had && has && !seen && ready)
+                if (allowBurst && wasSeen && has && !hadItem && ready)
                 {
                     if (burst != null) burst(b);
                     if (log != null) log("NKUHANA picked up by " + b.GetDisplayName());
@@ -106,10 +106,10 @@ namespace AcolyteAnimationTest
             if (existing) light = existing.GetComponent<Light>();
             else
             {
-                GameObject light_host = new GameObject(GlowName);
-                light_host.transform.SetParent(parent, false);
-                light_host.transform.localPosition = Vector3.up * .5f;
-                light = light_host.AddComponent<Light>();
+                GameObject lightHost = new GameObject(GlowName);
+                lightHost.transform.SetParent(parent, false);
+                lightHost.transform.localPosition = Vector3.up * .5f;
+                light = lightHost.AddComponent<Light>();
                 light.type = LightType.Point;
                 light.range = 6f;
                 light.intensity = 2.2f;

@@ -42,11 +42,11 @@ namespace AcolyteAnimationTest
             if (iconSet || !Buff) return;
             try
             {
-                BuffDef version = DLC4Content.Buffs.WakeTarget;
-                if (!version || !version.iconSprite) return;
-                Buff.iconSprite = version.iconSprite;
+                BuffDef source = DLC4Content.Buffs.WakeTarget;
+                if (!source || !source.iconSprite) return;
+                Buff.iconSprite = source.iconSprite;
                 // The native colour is darkened 45% toward black, with alpha forced to 1.
-                Buff.buffColor = Color.Lerp(version.buffColor, Color.black, .45f);
+                Buff.buffColor = Color.Lerp(source.buffColor, Color.black, NoGraceRules.Darken);
                 Buff.buffColor.a = 1f;
                 iconSet = true;
             }
@@ -89,7 +89,7 @@ namespace AcolyteAnimationTest
         /// </summary>
         private static bool BeforeFindColor(DamageColorIndex __0, ref Color __result)
         {
-            if ((int)__0 != (int)ExpungeColorIndex) return true;
+            if (__0 != ExpungeColorIndex) return true;
             __result = ExpungeColor;
             return false;
         }
@@ -108,7 +108,7 @@ namespace AcolyteAnimationTest
             // window.
             if (!Enabled || !Buff || !victim || !NetworkServer.active
                 || !victim.healthComponent || !victim.healthComponent.alive) return;
-            victim.AddTimedBuff(Buff, 5f);
+            victim.AddTimedBuff(Buff, NoGraceRules.Seconds);
         }
 
         public static bool Expunge(CharacterBody victim)
@@ -121,7 +121,7 @@ namespace AcolyteAnimationTest
             return true;
         }
 
-        private static readonly Dictionary<CharacterBody, float> sacrificeStock =
+        private static readonly Dictionary<CharacterBody, float> lastSacrificeRefund =
             new Dictionary<CharacterBody, float>();
 
         /// <summary>Sacrifice's Expunge: clears the debuff, blocks healing and refunds a utility stock.</summary>
@@ -133,7 +133,7 @@ namespace AcolyteAnimationTest
             info.damageColorIndex = ColorFor(true);
 
             if (victim.healthComponent && victim.healthComponent.alive)
-                victim.AddTimedBuff(RoR2Content.Buffs.HealingDisabled, 6f);
+                victim.AddTimedBuff(RoR2Content.Buffs.HealingDisabled, NoGraceRules.ExpungeHealingDisabledSeconds);
             if (attacker)
             {
                 float now = Time.time;
@@ -141,9 +141,9 @@ namespace AcolyteAnimationTest
                 // At most one refund per attacker every 0.75 seconds, and the time is stored only
                 // on a refund. For example, expunges at 0, 0.5 and 0.9 seconds refund at 0 and
                 // 0.9.
-                if (!sacrificeStock.TryGetValue(attacker, out last) || now - last > .75f)
+                if (!lastSacrificeRefund.TryGetValue(attacker, out last) || now - last > NoGraceRules.SacrificeStockWindow)
                 {
-                    sacrificeStock[attacker] = now;
+                    lastSacrificeRefund[attacker] = now;
                     GiveStock(attacker.skillLocator ? attacker.skillLocator.utility : null);
                 }
             }

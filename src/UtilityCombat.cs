@@ -9,7 +9,7 @@ namespace AcolyteAnimationTest {
   public sealed class UtilityCombat : IDisposable {
     private readonly CharacterBody owner;
     private readonly UtilityTuning tuning;
-    private readonly GameObject frame;
+    private readonly GameObject hitboxRoot;
     private readonly OverlapAttack[] attacks;
     public readonly int[] Hits;
     private readonly UtilityFrames frames;
@@ -29,9 +29,9 @@ namespace AcolyteAnimationTest {
     public UtilityCombat(CharacterBody owner, UtilityTuning tuning, Vector3 aim,
                          float visualForward, float damageCoefficient, float pullForward,
                          float pullHeight, float areaScale, float dashHitboxMultiplier,
-                         Action<string> log, float upward = 2f, float large = 1f,
-                         float stabLength = 1.3f, UtilityKind kind = UtilityKind.Sprint,
-                         float catchScale = 3f, float follow = 1f,
+                         Action<string> log, float upward = UtilityKnockback.DefaultUpward, float large = UtilityKnockback.DefaultLarge,
+                         float stabLength = UtilityKnockback.DefaultStabLength, UtilityKind kind = UtilityKind.Sprint,
+                         float catchScale = UtilityJump.DefaultHitboxScale, float follow = UtilityJump.DefaultFollow,
                          float firstStrikeCoefficient = float.NaN) {
       this.owner = owner;
       this.tuning = tuning;
@@ -51,12 +51,12 @@ namespace AcolyteAnimationTest {
       areaScale = Mathf.Clamp(float.IsNaN(areaScale) ? 1f : areaScale, 0.5f, 3f);
       frames = UtilityFrames.For(kind);
 
-      frame = new GameObject("Acolyte " + kind + " Utility hitboxes");
+      hitboxRoot = new GameObject("Acolyte " + kind + " Utility hitboxes");
       // If any build step throws, the partly built hitbox object is destroyed before rethrowing,
       // so no stray hitboxes stay attached to the owner.
       try {
-      frame.transform.SetParent(owner.transform, false);
-      frame.transform.SetPositionAndRotation(owner.footPosition,
+      hitboxRoot.transform.SetParent(owner.transform, false);
+      hitboxRoot.transform.SetPositionAndRotation(owner.footPosition,
         Quaternion.LookRotation(forward, Vector3.up));
       Transform model = owner.modelLocator ? owner.modelLocator.modelTransform : null;
       float modelScale = model ? Mathf.Abs(model.lossyScale.x) : 1f;
@@ -64,7 +64,7 @@ namespace AcolyteAnimationTest {
       float bodyHeight = Mathf.Max(0.5f, owner.corePosition.y - owner.footPosition.y);
       float dmg = Mathf.Max(0f, damageCoefficient) * owner.damage;
       if (kind == UtilityKind.Jump) {
-        catchScale = Mathf.Clamp(float.IsNaN(catchScale) ? 3f : catchScale, 0.5f, 10f);
+        catchScale = Mathf.Clamp(float.IsNaN(catchScale) ? UtilityJump.DefaultHitboxScale : catchScale, 0.5f, 10f);
         var catchBoxes = new List<Transform>();
         var catchGroup = FindNativeGroup(model, tuning.CatchHitBoxGroup);
         if (catchGroup != null && catchGroup.hitBoxes != null)
@@ -80,7 +80,7 @@ namespace AcolyteAnimationTest {
             var size = boxTransform.lossyScale * catchScale;
             if (!Plugin.Classic202) {
               var offsetUp = rotation * Vector3.up;
-              NoGraceRules.ReachDown(0f, size.y, 0.5f, out var lift, out var grown);
+              NoGraceRules.ReachDown(0f, size.y, NoGraceRules.VortexReachDown, out var lift, out var grown);
               offset += offsetUp * lift;
               size.y = grown;
             }
@@ -107,7 +107,7 @@ namespace AcolyteAnimationTest {
                  " damage=" + dmg;
         return;
       }
-      var bodyCapsule = ((Component)owner).GetComponent<CapsuleCollider>();
+      var bodyCapsule = owner.GetComponent<CapsuleCollider>();
       float bodyRadius = bodyCapsule ? Mathf.Max(0.3f, bodyCapsule.radius) : 0.6f;
       // Width is the larger of the capsule's diameter and its height. Without a capsule, radius is
       // 0.6 and width is 2.
@@ -115,17 +115,17 @@ namespace AcolyteAnimationTest {
       var scale = PopMath.BoundDashHitbox(dashHitboxMultiplier);
       float radius = bodyRadius * scale;
       float width = Mathf.Max(radius * 2f, bodyWidth * scale);
-      float d = (4.4582f - UtilityGeometry.Root[2]) * modelScale * areaScale + visualForward;
+      float nativeTip = (UtilityGeometry.StabTipZ - UtilityGeometry.Root[2]) * modelScale * areaScale + visualForward;
       float back = -bodyRadius;
-      float tip = UtilityKnockback.StabTip(back, d, stabLength);
+      float tip = UtilityKnockback.StabTip(back, nativeTip, stabLength);
       float stabHeight = bodyHeight, stabThickness = width;
-      NoGraceRules.ReachDown(bodyHeight, width, 0.5f, out stabHeight, out stabThickness);
+      NoGraceRules.ReachDown(bodyHeight, width, NoGraceRules.LungeStabReachDown, out stabHeight, out stabThickness);
       var stab = Group("Stab (hitbox 1)", new[] {
         Box(new Vector3(0f, stabHeight, (back + tip) / 2f), Quaternion.identity,
-          new Vector3(radius * 2f, stabThickness, tip - back) * (Plugin.Classic202 ? 1f : 1.2f))
+          new Vector3(radius * 2f, stabThickness, tip - back) * (Plugin.Classic202 ? 1f : NoGraceRules.LungeStabSize))
       });
       var boxes = new List<Transform>();
-      float mouthHeight = 0f;
+      float sweepWidth = 0f;
       var jumpGroup = FindNativeGroup(model, tuning.JumpHitBoxGroup);
       if (jumpGroup != null && jumpGroup.hitBoxes != null)
         foreach (var box in jumpGroup.hitBoxes) {
@@ -137,10 +137,10 @@ namespace AcolyteAnimationTest {
             Quaternion.Inverse(model.rotation) * boxTransform.rotation,
             boxTransform.lossyScale));
           // The largest native x scale becomes the x size of every sweep box.
-          mouthHeight = Mathf.Max(mouthHeight, boxTransform.lossyScale.x);
+          sweepWidth = Mathf.Max(sweepWidth, boxTransform.lossyScale.x);
         }
       if (boxes.Count == 0) {
-        mouthHeight = 6f;
+        sweepWidth = 6f;
         boxes.Add(Box(new Vector3(0f, bodyHeight + 1f, 2.5f), Quaternion.identity,
           new Vector3(6f, 6f, 6f)));
         if (log != null)
@@ -177,7 +177,7 @@ namespace AcolyteAnimationTest {
         boxes.Add(Box((low + high) * 0.5f,
           Quaternion.LookRotation(Vector3.Cross(Vector3.right, arm.normalized).sqrMagnitude > 0.0001f
             ? Vector3.Cross(Vector3.right, arm.normalized) : Vector3.forward, arm.normalized),
-          new Vector3(mouthHeight, arm.magnitude * 1.1f, span)));
+          new Vector3(sweepWidth, arm.magnitude * 1.1f, span)));
       }
       // NaN makes the stab use the sweep's damage.
       float firstDamage = float.IsNaN(firstStrikeCoefficient)
@@ -189,7 +189,7 @@ namespace AcolyteAnimationTest {
       Hits = new int[2];
       Layout = "stab=" + (radius * 2f).ToString("0.0") + "x" + width.ToString("0.0") + "x" +
         (tip - back).ToString("0.0") + "m sweepBoxes=" + boxes.Count +
-        " jumpBoxWidth=" + mouthHeight.ToString("0.0") + " modelScale=" + modelScale.ToString("0.00") +
+        " jumpBoxWidth=" + sweepWidth.ToString("0.0") + " modelScale=" + modelScale.ToString("0.00") +
         " pullTo=" + this.pullForward + "m ahead/" + this.pullHeight + "m up upward=x" + this.upward +
         " largeEnemies=x" + large + " damage=" + dmg;
       } catch {
@@ -218,7 +218,7 @@ namespace AcolyteAnimationTest {
 
     private Transform Box(Vector3 localPosition, Quaternion localRotation, Vector3 size) {
       var boxObject = new GameObject("box");
-      boxObject.transform.SetParent(frame.transform, false);
+      boxObject.transform.SetParent(hitboxRoot.transform, false);
       boxObject.transform.localPosition = localPosition;
       boxObject.transform.localRotation = localRotation;
       boxObject.transform.localScale = size;
@@ -228,7 +228,7 @@ namespace AcolyteAnimationTest {
 
     private HitBoxGroup Group(string name, Transform[] boxes) {
       var o = new GameObject(name);
-      o.transform.SetParent(frame.transform, false);
+      o.transform.SetParent(hitboxRoot.transform, false);
       var group = o.AddComponent<HitBoxGroup>();
       group.groupName = name;
       var hit = new HitBox[boxes.Length];
@@ -279,12 +279,12 @@ namespace AcolyteAnimationTest {
         if (frames.Kind == UtilityKind.Jump) {
           var motor = hit.characterMotor;
           bool flyer = !motor || motor.isFlying || !motor.useGravity;
-          var fv = owner.characterMotor ? owner.characterMotor.velocity : Vector3.zero;
+          var ownerVelocity = owner.characterMotor ? owner.characterMotor.velocity : Vector3.zero;
           // The jump path aims at foot height ahead of the owner. pullHeight and the owner's
           // horizontal velocity are passed separately.
           var launchTo = owner.footPosition + forward * pullForward - hit.footPosition;
           UtilityFollow.Launch(launchTo.x, launchTo.y, launchTo.z,
-            gravity, pullHeight, fv.x, fv.z, follow, flyer,
+            gravity, pullHeight, ownerVelocity.x, ownerVelocity.z, follow, flyer,
             out float jx, out float jy, out float jz);
           info.pushDirection = new Vector3(jx, jy * upward, jz) * scale;
         } else {
@@ -336,6 +336,6 @@ namespace AcolyteAnimationTest {
         Mathf.Max(motor.velocity.y, tuning.HitHop), motor.velocity.z);
     }
 
-    public void Dispose() { if (frame) GameObject.Destroy(frame); }
+    public void Dispose() { if (hitboxRoot) GameObject.Destroy(hitboxRoot); }
   }
 }

@@ -172,10 +172,10 @@ namespace AcolyteAnimationTest
 			return Mathf.Max(0.05f, t.JumpBaseDuration * Plugin.JumpHeightRoot);
 		}
 
-		private void MoveJump(UtilityTuning t, float d)
+		private void MoveJump(UtilityTuning t, float duration)
 		{
 			if (!characterMotor) return;
-			float currentTime = Mathf.Clamp01(fixedAge / d);
+			float currentTime = Mathf.Clamp01(fixedAge / duration);
 			Vector3 vector = dashVector * ((t.JumpForwardCurve != null ? t.JumpForwardCurve.Evaluate(currentTime) : 0f) * t.JumpForwardSpeed) + Vector3.up * ((t.JumpUpCurve != null ? t.JumpUpCurve.Evaluate(currentTime) : 0f) * t.JumpUpSpeed * Plugin.JumpHeightRoot);
 			if (inputBank) vector += inputBank.moveVector * ((t.JumpMoveCurve != null ? t.JumpMoveCurve.Evaluate(currentTime) : 0f) * t.JumpMoveSpeed);
 			characterMotor.velocity = vector;

@@ -8,11 +8,11 @@ namespace AcolyteAnimationTest {
   /// Mutable settings; a new instance starts with these defaults.
   /// </summary>
   public sealed class UtilityFxSettings {
-    public float SlashTilt = 0f, VortexScale = 1.75f;
-    public float BodyWidth = 0.3f, BodyLength = 0.15f;
-    public float SlashSpin = 90f;
-    public float SlashHeight = 0.6f;
-    public float StabSlash = 0.5f;
+    public float SlashTilt = UtilityFxScale.DefaultSlashTilt, VortexScale = UtilityFxScale.DefaultVortex;
+    public float BodyWidth = UtilityFxScale.DefaultBodyWidth, BodyLength = UtilityFxScale.DefaultBodyLength;
+    public float SlashSpin = UtilityFxScale.DefaultSlashSpin;
+    public float SlashHeight = UtilityFxScale.DefaultSlashHeight;
+    public float StabSlash = UtilityFxScale.DefaultStabSlash;
     public bool JavelinSounds = true;
   }
 }
