@@ -59,7 +59,7 @@ namespace AcolyteAnimationTest {
           // Each copy gets its own material, so the _Boost change never touches the prefab's
           // shared material. Every material is recorded so Dispose can destroy it. The glow gets a
           // quarter of the boost.
-          Material m2 = new Material(r.sharedMaterial) { name = "ACS owned Javelin " + copy.name }; materials.Add(m2); if (m2.HasProperty("_Boost")) m2.SetFloat("_Boost", m2.GetFloat("_Boost") * this.intensity * (glow ? .25f : 1)); r.sharedMaterial = m2;
+          Material material = new Material(r.sharedMaterial) { name = "ACS owned Javelin " + copy.name }; materials.Add(material); if (material.HasProperty("_Boost")) material.SetFloat("_Boost", material.GetFloat("_Boost") * this.intensity * (glow ? .25f : 1)); r.sharedMaterial = material;
           // A fixed seed per leaf (7001, 7002, …) makes every cast play the same pattern.
           ps.useAutoRandomSeed = false; ps.randomSeed = (uint)(7001 + particles.Count); ps.Pause(false); particles.Add(ps); copy.SetActive(true);
         }

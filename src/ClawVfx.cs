@@ -53,7 +53,7 @@ namespace AcolyteAnimationTest {
             echo = ClawEchoReplay.Begin(sources, EchoDelay, EchoRate, (t.End - t.Start) * Duration, Tail, EchoStarted);
         }
         public void TintGlowRed(bool pink = false) {
-            foreach(var a in slashes) RedTint.SwingGlow(a, pink);
+            foreach(var slash in slashes) RedTint.SwingGlow(slash, pink);
             if(impact) RedTint.Impact(impact, pink);
         }
         public int SlashPresentations { get; private set; }
@@ -238,12 +238,12 @@ namespace AcolyteAnimationTest {
                     // The flash size tracks castSize (0.4 units at the default)
                     // and uses an owned, green-tinted copy of its material.
                     else { main.startSize = .4f * (castSize / 2.4f); main.startLifetime = .12f; main.startSpeed = 0f; main.startColor = new Color(.2f, 1f, .35f, .65f);
-                        var eq = copy.GetComponent<ParticleSystemRenderer>();
-                        var mat = new Material(eq.sharedMaterial); mat.name = "ACS owned cast flash"; castMaterials.Add(mat);
+                        var renderer = copy.GetComponent<ParticleSystemRenderer>();
+                        var mat = new Material(renderer.sharedMaterial); mat.name = "ACS owned cast flash"; castMaterials.Add(mat);
                         if (mat.HasProperty("_Boost")) mat.SetFloat("_Boost", .7f);
                         if (mat.HasProperty("_TintColor")) mat.SetColor("_TintColor", new Color(.15f, .8f, .25f, .35f));
                         if (mat.HasProperty("_AlphaBoost")) mat.SetFloat("_AlphaBoost", 1f);
-                        eq.sharedMaterial = mat;
+                        renderer.sharedMaterial = mat;
                     }
                     copy.GetComponent<ParticleSystemRenderer>().velocityScale = 0f;
                 }

@@ -43,10 +43,10 @@ namespace AcolyteAnimationTest
                 int[] outline = {0,1,2,3,0,4,5,1,5,6,2,6,7,3,7,4};
                 for (int i = 0; i < 3; i++)
                 {
-                    ClawBox size = geometry.Box(i);
+                    ClawBox box = geometry.Box(i);
                     string name = i == 0 ? "Left" : i == 1 ? "Centre lower" : "Right";
                     GameObject child = new GameObject(name) { hideFlags = DebugFlags, layer = 0 };
-                    child.transform.SetParent(root.transform, false); child.transform.localPosition = size.Center; child.transform.localScale = size.Size;
+                    child.transform.SetParent(root.transform, false); child.transform.localPosition = box.Center; child.transform.localScale = box.Size;
                     child.AddComponent<MeshFilter>().sharedMesh = cube;
                     MeshRenderer faces = child.AddComponent<MeshRenderer>(); faces.sharedMaterial = fill; Configure(faces);
                     GameObject lineObject = new GameObject("Outline") { hideFlags = DebugFlags, layer = 0 };
@@ -54,7 +54,7 @@ namespace AcolyteAnimationTest
                     // points are scaled by the box size here.
                     lineObject.transform.SetParent(root.transform, false);
                     LineRenderer lines = lineObject.AddComponent<LineRenderer>(); lines.sharedMaterial = edge; lines.useWorldSpace = false; lines.positionCount = outline.Length;
-                    Vector3[] points = new Vector3[outline.Length]; for (int k = 0; k < outline.Length; k++) points[k] = size.Center + Vector3.Scale(corners[outline[k]], size.Size);
+                    Vector3[] points = new Vector3[outline.Length]; for (int k = 0; k < outline.Length; k++) points[k] = box.Center + Vector3.Scale(corners[outline[k]], box.Size);
                     lines.SetPositions(points); lines.widthMultiplier = .06f; lines.startColor = lines.endColor = Color.white; Configure(lines);
                 }
             }
