@@ -62,7 +62,7 @@ namespace AcolyteAnimationTest
             // The custom range subclasses below replace the plain clamp, so a value of the wrong
             // type falls back to its default instead of failing.
             Gravity = AcolyteRebalance.SettingsConfig.Hidden.Bind(
-                "ExperimentalMovement042", "StallGravityMultiplier", .1f,
+                "ExperimentalMovement042", "StallGravityMultiplier", AerialMovement.DefaultGravityMultiplier,
                 new ConfigDescription(
                 "Native gravity multiplier during the original startup hold. Default "
                 + "0.1 derives ~0.454 m drop over the existing 0.55 s hold at "
@@ -71,7 +71,7 @@ namespace AcolyteAnimationTest
                 + "restored at original hop time or interruption. Native zero-G remains "
                 + "respected.", new GravityRange()));
             Hop = AcolyteRebalance.SettingsConfig.Hidden.Bind(
-                "ExperimentalMovement042", "LaunchVerticalSpeedMetresPerSecond", 12f,
+                "ExperimentalMovement042", "LaunchVerticalSpeedMetresPerSecond", AerialMovement.DefaultHopSpeed,
                 new ConfigDescription(
                 "v0.4.2 experimental candidate, NOT final balance. Minimum upward motor "
                 + "velocity once at original 0.55 s clip time. Default 12 m/s; range "
@@ -117,7 +117,7 @@ namespace AcolyteAnimationTest
                                 + "boxes begin behind origin; central box ends in front. "
                                 + "Clamped within existing reaches.");
             RearExtension = AcolyteRebalance.SettingsConfig.Hidden.Bind(
-                "ClawGeometry043", "RearExtensionMetres", .35f,
+                "ClawGeometry043", "RearExtensionMetres", ClawGeometry.DefaultRearExtension,
                 new ConfigDescription(
                 "Additional reach along negative attack-local Z, from the "
                 + "central/lower rear face only. World metres. Default .35; safe "
@@ -150,12 +150,12 @@ namespace AcolyteAnimationTest
         /// </summary>
         private sealed class HopRange : AcceptableValueRange<float>
         {
-            public HopRange() : base(3f, 12f) { }
+            public HopRange() : base(AerialMovement.MinimumHopSpeed, AerialMovement.MaximumHopSpeed) { }
             public override object Clamp(object value)
             {
                 // A null or non-float boxed value, a double for example, takes the 12 m/s default
                 // before bounding.
-                float speed = value is float ? (float)value : 12f;
+                float speed = value is float ? (float)value : AerialMovement.DefaultHopSpeed;
                 return AerialMovement.BoundHopSpeed(speed);
             }
         }
@@ -169,7 +169,7 @@ namespace AcolyteAnimationTest
             public override object Clamp(object value)
             {
                 // Non-float input falls back to .1 before bounding.
-                float multiplier = value is float ? (float)value : .1f;
+                float multiplier = value is float ? (float)value : AerialMovement.DefaultGravityMultiplier;
                 return AerialMovement.BoundGravity(multiplier);
             }
         }
@@ -184,7 +184,7 @@ namespace AcolyteAnimationTest
             public override object Clamp(object value)
             {
                 float metres = value is float ? (float)value
-                               : .35f;
+                               : ClawGeometry.DefaultRearExtension;
                 return ClawGeometry.BoundRearExtension(metres);
             }
         }

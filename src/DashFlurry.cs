@@ -80,7 +80,7 @@ namespace AcolyteAnimationTest
             Util.PlaySound(DashAssets.SlashSound, target.gameObject);
             // Dereferences the target without checks. Callers reach this only after their alive
             // checks, and they log any exception.
-            AcolyteNet.Broadcast(3, target.healthComponent.gameObject, at, rotation, AcolyteNet.SlashFlags(final && !echo, ctx.Tinted, echo, ctx.Pink));
+            AcolyteNet.Broadcast(AcolyteNet.FxSlash, target.healthComponent.gameObject, at, rotation, AcolyteNet.SlashFlags(final && !echo, ctx.Tinted, echo, ctx.Pink));
         }
 
         private bool Strike(float coefficient, float proc, Vector3 at)
@@ -125,15 +125,14 @@ namespace AcolyteAnimationTest
                 var coefficient = final ? tuning.FinalCoefficient : tuning.SlashCoefficient;
                 try { Present(at, final, false); }
                 catch (Exception ex) { if (log != null) log.Invoke("DASH_FLURRY presentation: " + ex.Message); }
-                Strike(coefficient, .1f, at);
+                Strike(coefficient, PopMath.FlurryProc, at);
                 if (ctx.Echo)
                 {
-                    var self = this;
                     var half = coefficient * .5f;
                     // Echoes do half the slash's coefficient after a delay from attack speed. An
                     // echo already scheduled can still land after the flurry finishes, as long as
                     // both sides are alive.
-                    DelayedStrikes.Schedule(EchoRule.Delay(ctx.AttackSpeed), delegate { self.EchoSlash(half, final); });
+                    DelayedStrikes.Schedule(EchoRule.Delay(ctx.AttackSpeed), delegate { EchoSlash(half, final); });
                 }
                 if (final && log != null) log.Invoke("DASH_FLURRY final heavy slash coefficient=" + tuning.FinalCoefficient);
                 // Stops once the target dies so no slashes are spent on a corpse.
@@ -157,7 +156,7 @@ namespace AcolyteAnimationTest
             var at = RandomPointOnBody();
             try { Present(at, final, true); }
             catch (Exception ex) { if (log != null) log.Invoke("DASH_ECHO presentation: " + ex.Message); }
-            Strike(coefficient, .1f, at);
+            Strike(coefficient, PopMath.FlurryProc, at);
         }
 
         /// <summary>
