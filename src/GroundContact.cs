@@ -15,8 +15,8 @@ namespace AcolyteAnimationTest
         {
             // Only the motor with effective authority reads the ground collider. Elsewhere this is
             // false, so OnTerrain treats any grounded state as terrain.
-            if (!motor || !motor.isGrounded || !motor.hasEffectiveAuthority || !((BaseCharacterController)motor).Motor) return false;
-            return IsCharacter(((BaseCharacterController)motor).Motor.GroundingStatus.GroundCollider);
+            if (!motor || !motor.isGrounded || !motor.hasEffectiveAuthority || !motor.Motor) return false;
+            return IsCharacter(motor.Motor.GroundingStatus.GroundCollider);
         }
 
         public static bool IsCharacter(Collider ground)
@@ -28,7 +28,7 @@ namespace AcolyteAnimationTest
         public static bool ReleaseFromCharacter(CharacterMotor motor)
         {
             if (!OnCharacter(motor)) return false;
-            ((BaseCharacterController)motor).Motor.ForceUnground(.1f);
+            motor.Motor.ForceUnground(.1f);
             return true;
         }
     }

@@ -60,7 +60,7 @@ namespace AcolyteAnimationTest
                 // with 0.75.
                 clock = utility
                     ? new ClawClock(1f, 1f, float.PositiveInfinity, 1f)
-                    : dash ? new ClawClock(attackSpeed, 1f, DashTiming.SlowFrom, 0.75f)
+                    : dash ? new ClawClock(attackSpeed, 1f, DashTiming.SlowFrom, DashTiming.SlowRate)
                     : new ClawClock(attackSpeed, startupRate, float.PositiveInfinity, 1f);
                 started = Time.time;
                 replica.Blend(0f, true);
@@ -128,7 +128,7 @@ namespace AcolyteAnimationTest
             float source = clock.Source(Time.time - started, session.Duration);
             // Dashes hold for 0.15 seconds past the clip end. The same tail widens the blend
             // window below.
-            float tail = Dash ? 0.15f : 0f;
+            float tail = Dash ? DashTiming.RecoveryHold : 0f;
             source = DashTiming.WithHold(source, Time.time - started,
                 clock.Duration(session.Duration), session.Duration, clock.Rate, tail);
             replica.SynchronizeAppearance();

@@ -134,8 +134,8 @@ namespace AcolyteAnimationTest
                 if (echo)
                 {
                     // The delegate captures copies, so the echo still lands after Dispose.
-                    RoR2.CharacterBody eA = attacker; RoR2.HurtBox eH = hurt; float eC = coefficient * EchoRule.DamageFraction; Action<Vector3> eI = EchoImpact; Action<string> eL = log;
-                    DelayedStrikes.Schedule(EchoRule.Delay(attackSpeed), () => EchoPop(eA, eH, eC, ctx, eI, eL));
+                    RoR2.CharacterBody echoAttacker = attacker; RoR2.HurtBox echoTarget = hurt; float echoCoefficient = coefficient * EchoRule.DamageFraction; Action<Vector3> echoImpact = EchoImpact; Action<string> echoLog = log;
+                    DelayedStrikes.Schedule(EchoRule.Delay(attackSpeed), () => EchoPop(echoAttacker, echoTarget, echoCoefficient, ctx, echoImpact, echoLog));
                 }
             }
             SingleTarget = live.Count == 1;
@@ -161,7 +161,7 @@ namespace AcolyteAnimationTest
             if (!NetworkServer.active || !attacker || !hurt || !hurt.healthComponent || !hurt.healthComponent.alive) return;
             // health is read before the hit and checked again after it to detect the kill.
             HealthComponent health = hurt.healthComponent; Vector3 point;
-            if (!DashStrike.Hit(attacker, hurt, coefficient, 1f, out point)) return;
+            if (!DashStrike.Hit(attacker, hurt, coefficient, PopMath.PopProc, out point)) return;
             // Effect and sound failures are contained so the broadcast and the spread still
             // happen.
             try { if (impact != null) impact(point); } catch (Exception exception) { if (log != null) log("DASH_ECHO_POP vfx: " + exception.Message); }
@@ -171,7 +171,7 @@ namespace AcolyteAnimationTest
                 RoR2.Util.PlaySound("Play_acolyte_Sacrifice_Crush", attacker.gameObject);
             }
             catch { }
-            AcolyteNet.Broadcast(2, attacker.gameObject, Vector3.zero, Quaternion.identity, 0f);
+            AcolyteNet.Broadcast(AcolyteNet.FxPopSounds, attacker.gameObject, Vector3.zero, Quaternion.identity, 0f);
             if (log != null) log("DASH_ECHO_POP coefficient=" + coefficient);
             // A kill passes the flurry on to the next enemy.
             if (!health || !health.alive) ctx.Spread(point, health);
@@ -192,9 +192,9 @@ namespace AcolyteAnimationTest
         /// HitboxSide and HitboxVertical scale the dash capsule through PopMath.BoundDashHitbox.
         /// </summary>
         public static DashTuning Default
-        { get { return new DashTuning { PopDelay = .4f, FlurryDelay = .3f, FlurryDuration = 1f, FlurryExponent = .6f,
-            FinalPause = .4f, FinalCoefficient = 4.4f, SlashCoefficient = .4f, HitboxVertical = 5f, HitboxSide = 5f, FinalScale = 2f,
-            HitStop = 0.1f, SecondHang = 0f, FinalBurstScale = 1f };}}
+        { get { return new DashTuning { PopDelay = PopMath.DefaultPopDelay, FlurryDelay = PopMath.DefaultFlurryDelay, FlurryDuration = PopMath.DefaultFlurryDuration, FlurryExponent = PopMath.DefaultFlurryExponent,
+            FinalPause = PopMath.DefaultFinalPause, FinalCoefficient = PopMath.FinalCoefficient, SlashCoefficient = PopMath.FlurryCoefficient, HitboxVertical = PopMath.DefaultDashHitbox, HitboxSide = PopMath.DefaultDashHitbox, FinalScale = PopMath.DefaultFinalScale,
+            HitStop = PopMath.DefaultHitStop, SecondHang = PopMath.DefaultSecondHang, FinalBurstScale = 1f };}}
     }
 
     /// <summary>Delays the dash pop, then holds a brief hitstop on the bodies it hit.</summary>
@@ -209,7 +209,7 @@ namespace AcolyteAnimationTest
         /// The delay is passed to PopMath.BoundSeconds with 0.4 and 1, the hitstop with 0 and 0.25.
         /// </summary>
         public PendingPop(DashCombat combat, IDisposable impact, float delay, Action<string> log, float hitStop = 0f)
-        { this.combat = combat; this.impact = impact; this.log = log; wait = PopMath.BoundSeconds(delay, 0.4f, 1f); this.hitStop = PopMath.BoundSeconds(hitStop, 0f, .25f); if (log != null) log("DASH_POP scheduled in " + wait + "s tags=" + combat.Tagged + " hitStop=" + this.hitStop); }
+        { this.combat = combat; this.impact = impact; this.log = log; wait = PopMath.BoundSeconds(delay, PopMath.DefaultPopDelay, 1f); this.hitStop = PopMath.BoundSeconds(hitStop, 0f, .25f); if (log != null) log("DASH_POP scheduled in " + wait + "s tags=" + combat.Tagged + " hitStop=" + this.hitStop); }
 
         /// <summary>
         /// Only animators still running are paused and recorded, so one already stopped is left as
@@ -223,7 +223,7 @@ namespace AcolyteAnimationTest
                 Transform model = body && body.modelLocator ? body.modelLocator.modelTransform : null;
                 Animator animator = model ? model.GetComponent<Animator>() : null;
                 if (animator && animator.speed > 0f) { paused.Add(new KeyValuePair<Animator, float>(animator, animator.speed)); animator.speed = 0f; }
-                if (body) AcolyteNet.Broadcast(5, body.gameObject, Vector3.zero, Quaternion.identity, hitStop);
+                if (body) AcolyteNet.Broadcast(AcolyteNet.FxFreeze, body.gameObject, Vector3.zero, Quaternion.identity, hitStop);
             }
             frozen = hitStop;
         }
@@ -286,8 +286,8 @@ namespace AcolyteAnimationTest
         public readonly Dictionary<RoR2.HealthComponent, int> Active = new Dictionary<RoR2.HealthComponent, int>();
 
         public FlurryContext(RoR2.CharacterBody attacker, DashAssets assets, float attackSpeed, DashTuning tuning, Action<string> log, Action<DashFlurry> start, bool nkuhana, bool echo)
-        { Attacker = attacker; Assets = assets; AttackSpeed = attackSpeed; Tuning = tuning; Log = log; start_ = start; Nkuhana = nkuhana; Spreading = nkuhana; Echo = echo; }
-        private readonly Action<DashFlurry> start_;
+        { Attacker = attacker; Assets = assets; AttackSpeed = attackSpeed; Tuning = tuning; Log = log; startFlurry = start; Nkuhana = nkuhana; Spreading = nkuhana; Echo = echo; }
+        private readonly Action<DashFlurry> startFlurry;
 
         /// <summary>Roots the target and starts a flurry on it.</summary>
         public bool Start(RoR2.HurtBox target)
@@ -302,7 +302,7 @@ namespace AcolyteAnimationTest
             // the start callback runs.
             Active.TryGetValue(target.healthComponent, out n);
             Active[target.healthComponent] = n + 1;
-            if (start_ != null) start_(flurry);
+            if (startFlurry != null) startFlurry(flurry);
             return true;
         }
 
@@ -312,7 +312,7 @@ namespace AcolyteAnimationTest
         {
             if (!Spreading || !NetworkServer.active || !Attacker || !Attacker.healthComponent || !Attacker.healthComponent.alive || !Attacker.teamComponent) return;
             RoR2.HurtBox next = null, fallback = null;
-            RoR2.SphereSearch search = new RoR2.SphereSearch { origin = from, radius = 30f };
+            RoR2.SphereSearch search = new RoR2.SphereSearch { origin = from, radius = AcolyteAnimationTest.Nkuhana.SpreadRadius };
             search.mask = RoR2.LayerIndex.entityPrecise.mask; search.queryTriggerInteraction = QueryTriggerInteraction.Collide;
             List<RoR2.HurtBox> hurtboxes = new List<RoR2.HurtBox>();
             // Candidates are enemy-team hurtboxes ordered by distance, one per entity, so the loop

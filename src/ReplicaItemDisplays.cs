@@ -88,11 +88,11 @@ public sealed class ReplicaItemDisplays : IDisposable {
             a.root.SetPositionAndRotation(position, a.copy.rotation * a.q);
             if (a.unionHead) a.root.localScale = a.s;
             else {
-                var child = a.copy.lossyScale; var parent = a.parent.lossyScale;
+                var copyScale = a.copy.lossyScale; var parent = a.parent.lossyScale;
                 // If a parent axis is near zero, the divide is skipped and the last scale stays.
                 // For example, s=1, copy scale 1.2 and parent 0.6 give a local scale of 2.
                 if (Mathf.Abs(parent.x) > 0.00001f && Mathf.Abs(parent.y) > 0.00001f && Mathf.Abs(parent.z) > 0.00001f)
-                    a.root.localScale = Vector3.Scale(a.s, new Vector3(child.x / parent.x, child.y / parent.y, child.z / parent.z));
+                    a.root.localScale = Vector3.Scale(a.s, new Vector3(copyScale.x / parent.x, copyScale.y / parent.y, copyScale.z / parent.z));
             }
         }
     }

@@ -199,21 +199,21 @@ namespace AcolyteAnimationTest
 		/// </summary>
 		private void PassThroughCharacters(bool on)
 		{
-			KinematicCharacterMotor property = motor ? motor.Motor : null;
-			if (!property) return;
+			KinematicCharacterMotor kinematicMotor = motor ? motor.Motor : null;
+			if (!kinematicMotor) return;
 			if (on && !layersHeld)
 			{
-				previousLayers = property.CollidableLayers.value;
+				previousLayers = kinematicMotor.CollidableLayers.value;
 				appliedLayers = previousLayers & ~LayerIndex.CommonMasks.characterBodies.value;
-				property.CollidableLayers = (LayerMask)appliedLayers;
+				kinematicMotor.CollidableLayers = (LayerMask)appliedLayers;
 				layersHeld = true;
 			}
 			else if (!on && layersHeld)
 			{
 				layersHeld = false;
 				// Release only the exact mask installed here.
-				if (property.CollidableLayers.value == appliedLayers)
-					property.CollidableLayers = (LayerMask)previousLayers;
+				if (kinematicMotor.CollidableLayers.value == appliedLayers)
+					kinematicMotor.CollidableLayers = (LayerMask)previousLayers;
 			}
 		}
 
