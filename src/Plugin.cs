@@ -444,7 +444,7 @@ namespace AcolyteAnimationTest
                 if (nativeVfx != null)
                 {
                     ClawImpactVfx burst = nativeVfx.CreateImpact(ModelScale(b.gameObject),
-                        () => Quaternion.identity, (Action<string>)Log, 1.5f, true, true);
+                        () => Quaternion.identity, Log, 1.5f, true, true);
                     burst.Hit(b.corePosition);
                     lingering.Add(new KeyValuePair<IDisposable, float>(burst, Time.time + 1.5f));
                 }
@@ -534,7 +534,7 @@ namespace AcolyteAnimationTest
             Log("ENTER_REJECT seq=" + sequenceQueue.Id + " reason=" + reason
                 + " machine=" + (weapon ? weapon.customName : "missing")
                 + " current=" + weapon?.state?.GetType().Name
-                + " pending=" + (weapon ? ((EntityState)nextState.GetValue(weapon))?.GetType().Name : "missing")
+                + " pending=" + (weapon ? nextState.GetValue(weapon)?.GetType().Name : "missing")
                 + " grounded=" + (owner && owner.characterMotor && owner.characterMotor.isGrounded));
             // Cancelling releases the shared Special reservation and the whole opportunity, so no
             // debt survives a rejected entry.
@@ -684,11 +684,11 @@ namespace AcolyteAnimationTest
         {
             // Computed before Bind. A hold that this mod already claimed is still eaten when
             // binding fails, so it can never turn into a normal Sacrifice.
-            bool down0 = owner == b && specialPress.Blocks(button.down);
+            bool claimedHold = owner == b && specialPress.Blocks(button.down);
             if (!Bind(b))
             {
                 if (owner && owner == b) ClearOpportunity("invalid body/authority/form/solo context");
-                if (down0) { button.hasPressBeenClaimed = true; return false; }     // stale claimed hold never becomes normal
+                if (claimedHold) { button.hasPressBeenClaimed = true; return false; }     // stale claimed hold never becomes normal
                 // normal Sacrifice
                 return true;
             }
@@ -708,7 +708,7 @@ namespace AcolyteAnimationTest
             // the window.
             if (!sprintSequence && TerrainGrounded(b)
                 && (!trigger || sequenceQueue.Landed(true)))
-            { ClearOpportunity("landing"); if (down0) { button.hasPressBeenClaimed = true; return false; } return true; }
+            { ClearOpportunity("landing"); if (claimedHold) { button.hasPressBeenClaimed = true; return false; } return true; }
             if (trigger) sequenceQueue.Landed(TerrainGrounded(b));
             if (!bufferEnabled.Value) specialBuffer.Clear();
             if (!sequenceQueueEnabled.Value && sequenceQueue.Queued)
@@ -720,8 +720,8 @@ namespace AcolyteAnimationTest
                 || rememberedNewDown, button.hasPressBeenClaimed, button.lastPressedTimeStamp);
             // Inside a Quickstrike only a fresh edge may capture. Outside, Sacrifice
             // keeps its native held first-use convenience, without debt permission.
-            bool pressEdge = trigger ? (fresh && (!down0 || button.justPressed))
-                                     : (!down0 && SpecialPress.Fresh(button.down, button.justPressed,
+            bool pressEdge = trigger ? (fresh && (!claimedHold || button.justPressed))
+                                     : (!claimedHold && SpecialPress.Fresh(button.down, button.justPressed,
                                                                      button.hasPressBeenClaimed));
             if (trigger && sequenceQueueEnabled.Value)
             {
@@ -780,7 +780,7 @@ namespace AcolyteAnimationTest
                     && trigger && RecoveryPhase.CanBuffer((int)timesAttacked.GetValue(state),
                             (int)hitCount.GetValue(state), (bool)hasFired.GetValue(state),
                             (bool)inHitPause.GetValue(state), (float)stopwatch.GetValue(state),
-                            ((BaseBladeCombo)(BaseBladeComboRepeating)state).attackEndTime,
+                            ((BaseBladeComboRepeating)state).attackEndTime,
                             (float)duration.GetValue(state), bufferSeconds.Value)
                     && !weapon.HasPendingState())
                 {
@@ -789,12 +789,12 @@ namespace AcolyteAnimationTest
                     Log("SPECIAL_BUFFERED seq=" + sequenceQueue.Id + " maxSeconds=" + SpecialBuffer.BoundSeconds(bufferSeconds.Value));
                     return false;
                 }
-                if (down0) { button.hasPressBeenClaimed = true; return false; }
+                if (claimedHold) { button.hasPressBeenClaimed = true; return false; }
                 return true;
             }
             // Nothing to consume and no new edge. A claimed hold is kept claimed, and vanilla is
             // still skipped.
-            if (!buffer && !pressEdge) { if (down0) button.hasPressBeenClaimed = true; return false; }   // no claimed/equal-stamp capture
+            if (!buffer && !pressEdge) { if (claimedHold) button.hasPressBeenClaimed = true; return false; }   // no claimed/equal-stamp capture
             button.hasPressBeenClaimed = true; specialPress.Claim();
             // Queue/enter unavailable: no state change. Queued Sacrifice ceases to exist.
             if (!sequenceQueue.Take(window.Sequence)) return false;
@@ -850,7 +850,7 @@ namespace AcolyteAnimationTest
                 p.interrupt = BlendTiming.Bound(p.interruptBlend.Value, 0.08f);
                 p.replica = new VisualReplica(p.native, m=>p.Log(m));
                 p.session = new PreviewSession(p.replica.Animator, p.clip, p.hand, p.contract, null,
-                    p.owner.inputBank.aimDirection, p.forward.Value, p.registration.Value, 59f / 60f, true, 90f);
+                    p.owner.inputBank.aimDirection, p.forward.Value, p.registration.Value, 59f / 60f, true, PreviewSession.AttackYawDegrees);
                 if (!p.session.GeometrySubstituted)
                     throw new InvalidOperationException(p.session.GeometryStatus);
                 p.clawClock = new ClawClock(state.EntryAttackSpeed, p.startupPlayback081.Value,
@@ -901,7 +901,7 @@ namespace AcolyteAnimationTest
                 // After commit the reservation is spent. authorized is cleared so LateUpdate does
                 // not cancel the running finisher as a stale queue.
                 p.authorized = null;
-                try { p.audio = p.nativeAudio.Create(p.owner.transform, m => p.Logger.LogWarning(m), (Action<string>)p.Log); }
+                try { p.audio = p.nativeAudio.Create(p.owner.transform, m => p.Logger.LogWarning(m), p.Log); }
                 catch (Exception e) { p.Logger.LogWarning("Contextual audio unavailable; finisher preserved: " + e); }
                 p.Log("ROOT_REGISTRATION strength=" + p.registration.Value + " modelSpaceOffset="
                     + p.session.AuthoredRegistrationOffsetInModelSpace + " worldCorrection=" + p.session.WorldRegistrationCorrection
@@ -927,8 +927,8 @@ namespace AcolyteAnimationTest
             Plugin p = instance;
             float baseDur = p != null && p.dashClip ? p.dashClip.length : 0.7333334f;
             // Falls back to the unscaled length plus hold when this state is not the one playing.
-            if (p == null || p.playing != state || p.clawClock == null) return baseDur + 0.15f;
-            return p.clawClock.Duration(baseDur) + 0.15f / p.clawClock.Rate;
+            if (p == null || p.playing != state || p.clawClock == null) return baseDur + DashTiming.RecoveryHold;
+            return p.clawClock.Duration(baseDur) + DashTiming.RecoveryHold / p.clawClock.Rate;
         }
         public static bool BeginDash(SprintDashFinisher state)
         {
@@ -950,13 +950,13 @@ namespace AcolyteAnimationTest
                 p.exit = BlendTiming.Bound(p.exitBlend.Value, 0.12f);
                 p.interrupt = BlendTiming.Bound(p.interruptBlend.Value, 0.08f);
                 p.exit = BlendTiming.Bound(p.dashExitBlend.Value, 0.25f);   // the dash uses its own exit blend
-                p.visualHold = 0.15f;   // hold the final pose
+                p.visualHold = DashTiming.RecoveryHold;   // hold the final pose
                 ResetNativeOverrides(p.native, m => p.Log(m));
                 p.replica = new VisualReplica(p.native, m => p.Log(m));
                 Vector3 aim = p.owner.inputBank.aimDirection;
                 p.session = new PreviewSession(p.replica.Animator, p.dashClip, null, p.contract, null, aim,
                     p.forward.Value, p.registration.Value, p.dashClip.length, false, p.dashYaw.Value);
-                p.clawClock = new ClawClock(state.EntryAttackSpeed, 1f, DashTiming.SlowFrom, 0.75f);
+                p.clawClock = new ClawClock(state.EntryAttackSpeed, 1f, DashTiming.SlowFrom, DashTiming.SlowRate);
                 p.started = Time.time; p.lastTime = 0; p.lastWeight = 0f; p.fading = false;
                 p.replica.Blend(0f, true);
                 {
@@ -1161,12 +1161,12 @@ namespace AcolyteAnimationTest
             if (!CanContinue(state) || state.outer.HasPendingState()) { p.DisposeGameplay(); return; }
             try
             {
-                float quarterSource = p.clawClock.Source(Time.time - p.started, p.session.Duration);
-                float cycle = quarterSource / p.session.Duration;
+                float source = p.clawClock.Source(Time.time - p.started, p.session.Duration);
+                float progress = source / p.session.Duration;
                 SwipeTiming swipe = SwipeTiming.ExportedFrames;
                 // Comparing the previous step's progress with this one detects a single step that
                 // skipped the whole swipe.
-                if (p.lastCombatProgress < swipe.Start && cycle >= swipe.End)
+                if (p.lastCombatProgress < swipe.Start && progress >= swipe.End)
                 {
                     // A single fixed step crossed the whole swipe: evaluate once at its
                     // authored center so the swipe is still processed.
@@ -1180,15 +1180,15 @@ namespace AcolyteAnimationTest
                     p.gameplay?.Tick(p.session.NormalizedTime);
                     p.TickAudio();
                 }
-                p.session.Evaluate(quarterSource);
+                p.session.Evaluate(source);
                 p.gameplay?.Tick(p.session.NormalizedTime);
                 p.TickAudio();
                 // The Conviction award is checked once the swipe window has passed. It needs
                 // accepted damage.
-                if (cycle >= swipe.End && p.clawReward.TryAward(p.owner,
+                if (progress >= swipe.End && p.clawReward.TryAward(p.owner,
                         p.combat != null && p.combat.Accepted > 0))
                     p.Log("CONVICTION claw completed swipe + accepted damage; AddSouls(1), native cap");
-                p.lastCombatProgress = cycle;
+                p.lastCombatProgress = progress;
             }
             catch (Exception e) { p.Fail(e); }
         }
@@ -1200,7 +1200,7 @@ namespace AcolyteAnimationTest
         void AcceptedHit(Vector3 contact)
         {
             Log("CLAW_FEEDBACK contact=" + contact + " vfxReady=" + (hitVfx != null) + " audioReady=" + (audio != null));
-            if (owner) AcolyteNet.Broadcast((byte)6, owner.gameObject, contact, Quaternion.identity, 0f);
+            if (owner) AcolyteNet.Broadcast(AcolyteNet.FxClawHit, owner.gameObject, contact, Quaternion.identity, 0f);
             try { hitVfx?.Hit(contact); } catch (Exception e) { hitVfx?.Dispose(); hitVfx = null; Logger.LogWarning("Hit VFX stopped; combat preserved: " + e.Message); }
             try { audio?.Impact(contact); } catch (Exception e) { audio?.Dispose(); audio = null; Logger.LogWarning("Hit audio stopped; combat preserved: " + e.Message); }
         }
@@ -1410,13 +1410,13 @@ namespace AcolyteAnimationTest
             SoulExtraction.Effect = (body, at, rot, pull) =>
             {
                 LocalSoulFx(at, rot, pull);
-                AcolyteNet.Broadcast(7,
+                AcolyteNet.Broadcast(AcolyteNet.FxSoul,
                     body ? body.gameObject : null, at, rot, pull ? 1 : 0);
             };
             ClawCombat.EchoImpact = (a, at) =>
             {
                 LocalEchoClawSound(a ? a.gameObject : null);
-                AcolyteNet.Broadcast(8, a ? a.gameObject : null, at, Quaternion.identity, 0f);
+                AcolyteNet.Broadcast(AcolyteNet.FxEchoClaw, a ? a.gameObject : null, at, Quaternion.identity, 0f);
             };
             AcolyteNet.Install();
         }
@@ -1438,7 +1438,7 @@ namespace AcolyteAnimationTest
             if (!owner || !health || !DashStrike.Enemy(owner, hurt) || !remoteClawSent.Add(health)) return;
             ClawHitMessage message = new ClawHitMessage
             { attacker = owner.gameObject, activation = localActivation, target = HurtBoxReference.FromHurtBox(hurt) };
-            if (AcolyteNet.SendToServer(31761, message))
+            if (AcolyteNet.SendToServer(AcolyteNet.ClawHitType, message))
             {
                 Log("NET_CLAW_HIT sent activation=" + localActivation + " target="
                     + health.body?.name);
@@ -1450,17 +1450,17 @@ namespace AcolyteAnimationTest
         {
             if (owner == null) return;
             DashEventMessage message = new DashEventMessage
-            { attacker = owner.gameObject, activation = localActivation, kind = on ? (byte)1 : (byte)2 };
-            bool sent = AcolyteNet.SendToServer(31762, message);
+            { attacker = owner.gameObject, activation = localActivation, kind = on ? AcolyteNet.DashInvulnerableOn : AcolyteNet.DashInvulnerableOff };
+            bool sent = AcolyteNet.SendToServer(AcolyteNet.DashEventType, message);
             Log("NET_DASH_INVULNERABLE " + (on ? "on" : "off") + " activation=" + localActivation + " sent=" + sent);
         }
         void SendDashPop(DashCombat dc)
         {
             if (owner == null || dc == null || dc.Tagged == 0) return;
             DashEventMessage message = new DashEventMessage
-            { attacker = owner.gameObject, activation = localActivation, kind = 3 };
+            { attacker = owner.gameObject, activation = localActivation, kind = AcolyteNet.DashPop };
             foreach (HurtBox hurt in dc.Tags) if (hurt) message.tags.Add(HurtBoxReference.FromHurtBox(hurt));
-            if (AcolyteNet.SendToServer(31762, message))
+            if (AcolyteNet.SendToServer(AcolyteNet.DashEventType, message))
                 Log("NET_DASH_POP sent activation=" + localActivation + " tags=" + message.tags.Count);
         }
         #region Multiplayer companion tables
@@ -1513,12 +1513,12 @@ namespace AcolyteAnimationTest
         {
             if (s.reward.TryAward(s.attacker, true)) Log("CONVICTION remote claw accepted damage");
             ObserverImpact(s.attacker, contact);
-            AcolyteNet.Broadcast(6, s.attacker.gameObject, contact, Quaternion.identity, 0f);
+            AcolyteNet.Broadcast(AcolyteNet.FxClawHit, s.attacker.gameObject, contact, Quaternion.identity, 0f);
         }
         void ServerDashEvent(CharacterBody attacker, uint activation, byte kind, List<HurtBox> targets)
         {
             if (!RemoteAttacker(attacker)) return;
-            if (kind == 1)
+            if (kind == AcolyteNet.DashInvulnerableOn)
             {
                 EntityStateMachine dashMachine = EntityStateMachine.FindByCustomName(attacker.gameObject, "Weapon");
                 if (!dashMachine || !(dashMachine.state is SprintDashFinisher))
@@ -1529,8 +1529,8 @@ namespace AcolyteAnimationTest
                 remoteInvulnerable[attacker] = Time.time + RemoteInvulnerableSeconds;
                 return;
             }
-            if (kind == 2) { ReleaseRemoteInvulnerable(attacker); return; }
-            if (kind != 3) return;
+            if (kind == AcolyteNet.DashInvulnerableOff) { ReleaseRemoteInvulnerable(attacker); return; }
+            if (kind != AcolyteNet.DashPop) return;
             // The duplicate key is recorded before the spacing check. A pop refused as too close
             // still uses up its key.
             if (!remotePops.Add(Key(attacker, activation))) { Log("NET_DASH_POP duplicate ignored"); return; }
@@ -1617,12 +1617,12 @@ namespace AcolyteAnimationTest
         {
             if (ownerImpact != null) ownerImpact.Hit(at);
             else LocalPopImpact(attacker ? attacker.gameObject : null, at, rotation);
-            AcolyteNet.Broadcast(1, attacker ? attacker.gameObject : null, at, rotation, 0);
+            AcolyteNet.Broadcast(AcolyteNet.FxPopImpact, attacker ? attacker.gameObject : null, at, rotation, 0);
         }
         void FinalBurstEverywhere(CharacterBody attacker, Vector3 at, float scale)
         {
             LocalFinalBurst(attacker ? attacker.gameObject : null, at, scale);
-            AcolyteNet.Broadcast(4, attacker ? attacker.gameObject : null, at, Quaternion.identity, scale);
+            AcolyteNet.Broadcast(AcolyteNet.FxFinalBurst, attacker ? attacker.gameObject : null, at, Quaternion.identity, scale);
         }
         void LocalSoulFx(Vector3 at, Quaternion rotation, bool pull)
         {
@@ -1662,24 +1662,24 @@ namespace AcolyteAnimationTest
                 GameObject subject = m.subject;
                 switch (m.kind)
                 {
-                    case 1: LocalPopImpact(subject, m.position, m.rotation); break;
-                    case 4: LocalFinalBurst(subject, m.position, m.value); break;
-                    case 2:
+                    case AcolyteNet.FxPopImpact: LocalPopImpact(subject, m.position, m.rotation); break;
+                    case AcolyteNet.FxFinalBurst: LocalFinalBurst(subject, m.position, m.value); break;
+                    case AcolyteNet.FxPopSounds:
                         if (subject)
                         { Util.PlaySound("Play_gravekeeper_attack2_shoot", subject); Util.PlaySound("Play_acolyte_Sacrifice_Crush", subject); }
                         break;
-                    case 3:
+                    case AcolyteNet.FxSlash:
                         // Bit layout of kind 3: bit 2 spawns the slash, bit 1 marks the final
                         // slash (scaled by FinalScale, bounded to 1 to 4, plus the crunch sound),
                         // and bit 8 is passed to Spawn.
                         int bits = Mathf.RoundToInt(m.value);
-                        if ((bits & 2) != 0)
+                        if ((bits & AcolyteNet.SlashRed) != 0)
                             RedSwing.Spawn(DashAssets.Get(dashAssets.M1Swing), m.position, m.rotation,
-                                (bits & 1) != 0 ? Mathf.Clamp(Tuning.FinalScale, 1f, 4f) : 1f,
-                                (bits & 8) != 0);
+                                (bits & AcolyteNet.SlashFinal) != 0 ? Mathf.Clamp(Tuning.FinalScale, 1f, 4f) : 1f,
+                                (bits & AcolyteNet.SlashPink) != 0);
                         if (subject)
                         {
-                            if ((bits & 1) != 0)
+                            if ((bits & AcolyteNet.SlashFinal) != 0)
                             {
                                 nativeAudio?.Require("char_Croco", Log);
                                 Util.PlaySound("Play_acrid_m1_hit", subject);
@@ -1687,26 +1687,26 @@ namespace AcolyteAnimationTest
                             Util.PlaySound("Play_Char_Acolyte_BladeSliceLeft", subject);
                         }
                         break;
-                    case 5:
+                    case AcolyteNet.FxFreeze:
                         // Hit-stop: freeze the subject's Animator briefly.
-                        CharacterBody echoBody = subject ? subject.GetComponent<CharacterBody>() : null;
-                        Transform echoModel = echoBody && echoBody.modelLocator
-                            ? echoBody.modelLocator.modelTransform : null;
-                        Animator echoAnim = echoModel ? echoModel.GetComponent<Animator>() : null;
+                        CharacterBody frozenBody = subject ? subject.GetComponent<CharacterBody>() : null;
+                        Transform frozenModel = frozenBody && frozenBody.modelLocator
+                            ? frozenBody.modelLocator.modelTransform : null;
+                        Animator frozenAnimator = frozenModel ? frozenModel.GetComponent<Animator>() : null;
                         // A freeze starts only while the Animator is running. A second freeze then
                         // never stores speed 0 as the speed to restore. The freeze is capped at
                         // 0.25 s.
-                        if (echoAnim && echoAnim.speed > 0f && m.value > 0f)
+                        if (frozenAnimator && frozenAnimator.speed > 0f && m.value > 0f)
                         {
                             remoteFrozen.Add(new KeyValuePair<Animator, KeyValuePair<float, float>>(
-                                echoAnim, new KeyValuePair<float, float>(echoAnim.speed,
+                                frozenAnimator, new KeyValuePair<float, float>(frozenAnimator.speed,
                                     Time.time + Mathf.Min(m.value, 0.25f))));
-                            echoAnim.speed = 0f;
+                            frozenAnimator.speed = 0f;
                         }
                         break;
-                    case 7: LocalSoulFx(m.position, m.rotation, m.value > 0f); break;
-                    case 8: LocalEchoClawSound(m.subject); break;
-                    case 6:
+                    case AcolyteNet.FxSoul: LocalSoulFx(m.position, m.rotation, m.value > 0f); break;
+                    case AcolyteNet.FxEchoClaw: LocalEchoClawSound(m.subject); break;
+                    case AcolyteNet.FxClawHit:
                         CharacterBody body = subject ? subject.GetComponent<CharacterBody>() : null;
                         // Our own hits already played feedback locally, so the echoed impact is
                         // skipped for the local owner.
@@ -1886,7 +1886,7 @@ namespace AcolyteAnimationTest
 
         #endregion
         #endregion
-        #region Utility (build 2)
+        #region Utility
         // The tuning is read once and cached.
         public static UtilityTuning UtilityTuningNow
         {
@@ -2007,7 +2007,7 @@ namespace AcolyteAnimationTest
                 new ConfigDescription("v2.2.3: height of that slash above her chest.",
                     new AcceptableValueRange<float>(-1f, 3f)));
         }
-        /// <summary>Loads a build-2 clip; a missing bundle disables only the
+        /// <summary>Loads a clip; a missing bundle disables only the
         /// combo that needs it, never the claw, dash or Sacrifice.</summary>
         AnimationClip LoadClip(string bundleFile, string asset, string label, out AssetBundle loaded)
         {
@@ -2102,10 +2102,9 @@ namespace AcolyteAnimationTest
             { utilityQueuedFor = null; Log("UTILITY_DROPPED reason=Utility not ready"); return false; }
             // Another pending state keeps the queue waiting without dropping it.
             if (weapon.HasPendingState() && !weapon.IsPendingMainState()) return false;
-            UtilityComboState combo = s.GetType() == typeof(BladeJumpStrike)
+            UtilityComboState state = s.GetType() == typeof(BladeJumpStrike)
                 ? (UtilityComboState)new JumpUtilityCombo()
                 : new SprintUtilityCombo();
-            UtilityComboState state = combo;
             utilityQueuedFor = null;
             utilityAuthorized = state;
             weapon.SetNextState(state);
@@ -2233,22 +2232,21 @@ namespace AcolyteAnimationTest
                     return;
                 }
                 GenericSkill primary = locator.primary, utility = locator.utility;
-                bool holdingBack = false;
+                bool invert = false;
                 try
                 {
-                    bool inverted = p.owner.master && p.owner.master.playerCharacterMasterController
+                    invert = p.owner.master && p.owner.master.playerCharacterMasterController
                         && p.owner.master.playerCharacterMasterController.networkUser
                         && p.owner.master.playerCharacterMasterController.networkUser.localUser?.userProfile != null
                         && p.owner.master.playerCharacterMasterController.networkUser.localUser.userProfile.toggleAcolyteInvert;
-                    holdingBack = inverted;
                 }
                 catch { }
-                // holdingBack carries the owning user's invert setting; a lookup failure leaves it
+                // invert carries the owning user's invert setting; a lookup failure leaves it
                 // false.
                 UtilityCancel cancel = p.utilityInput.Choose(age, inputs.skill3.down,
                     utility != null && utility.stock >= 1 && utility.IsReady(),
                     inputs.skill1.down,
-                    primary != null && primary.stock > 0, holdingBack);
+                    primary != null && primary.stock > 0, invert);
                 switch (cancel)
                 {
                     case UtilityCancel.Sacrifice:
@@ -2346,9 +2344,9 @@ namespace AcolyteAnimationTest
                 // Only an unclaimed press is reported. Every jump edge is then claimed, so the
                 // main state does not also jump.
                 bool report = inputs.jump.justPressed && !inputs.jump.hasPressBeenClaimed;
-                bool shiftSpecialAssist = inputs.rawSprintInput.justPressed;
+                bool sprintPressed = inputs.rawSprintInput.justPressed;
                 if (inputs.jump.justPressed) inputs.jump.hasPressBeenClaimed = true;
-                p.utilityInput.RecordPresses(state.Age, report, shiftSpecialAssist);
+                p.utilityInput.RecordPresses(state.Age, report, sprintPressed);
             }
             catch (Exception e) { p.Fail(e); }
         }
