@@ -254,15 +254,15 @@ namespace AcolyteRebalance
         /// <summary>
         /// Cooldowns are clamped between .5 and 60.
         /// </summary>
-        public static float BladeSliceRecharge { get { return V(bladeSlice, DefaultBladeSlice, .5f, DefaultHarvesterArmor); } }
-        public static float BladeSlingCooldown { get { return V(bladeSling, DefaultBladeSling, .5f, DefaultHarvesterArmor); } }
-        public static float JavelinCooldown { get { return V(javelin, DefaultJavelin, .5f, DefaultHarvesterArmor); } }
+        public static float BladeSliceRecharge { get { return V(bladeSlice, DefaultBladeSlice, .5f, 60f); } }
+        public static float BladeSlingCooldown { get { return V(bladeSling, DefaultBladeSling, .5f, 60f); } }
+        public static float JavelinCooldown { get { return V(javelin, DefaultJavelin, .5f, 60f); } }
         /// <summary>
         /// Percent settings clamp before dividing: 500 gives 5, and the 10000 cap gives at most
         /// 100.
         /// </summary>
         public static float SacrificeCoefficient { get { return V(sacrificeDamage, DefaultSacrificeDamage, 0f, 10000f) / 100f; } }
-        public static float SacrificeCooldown { get { return V(sacrificeCooldown, DefaultSacrificeCooldown, .5f, DefaultHarvesterArmor); } }
+        public static float SacrificeCooldown { get { return V(sacrificeCooldown, DefaultSacrificeCooldown, .5f, 60f); } }
         /// <summary>
         /// Clamped to 1..10; a throwing provider gives the default 2.
         /// </summary>

@@ -58,59 +58,59 @@ namespace AcolyteRebalance
             Settings.classic202 = FB(c.Bind("Mode", "2.0.2 Mode", false,
                 "true = play the 2.0.2 kit: no Lunge or Vortex, no No Grace, and the claw's Weaken and the dash's healing disabled on every hit again."));
 
-            Settings.lungeFirstDamage = F(c.Bind("Lunge and Vortex", "Lunge First Strike Damage", 250f,
+            Settings.lungeFirstDamage = F(c.Bind("Lunge and Vortex", "Lunge First Strike Damage", Settings.DefaultLungeFirstDamage,
                 "Damage of Lunge's first strike (the stab), percent."));
-            Settings.lungeDamage = F(c.Bind("Lunge and Vortex", "Lunge Damage", 200f,
+            Settings.lungeDamage = F(c.Bind("Lunge and Vortex", "Lunge Damage", Settings.DefaultLungeDamage,
                 "Damage of Lunge's second strike (the sweep), percent."));
-            Settings.vortexDamage = F(c.Bind("Lunge and Vortex", "Vortex Damage", 400f,
+            Settings.vortexDamage = F(c.Bind("Lunge and Vortex", "Vortex Damage", Settings.DefaultVortexDamage,
                 "Damage of Vortex's hit (Jump Quickstrike, then Utility), percent."));
 
-            Settings.armor = F(c.Bind("Acolyte", "Base Armor", 20f,
+            Settings.armor = F(c.Bind("Acolyte", "Base Armor", Settings.DefaultArmor,
                 "Base armour, the same with either passive."));
-            Settings.bladeSlice = F(c.Bind("Acolyte", "Quickstrike Recharge", 5.5f,
+            Settings.bladeSlice = F(c.Bind("Acolyte", "Quickstrike Recharge", Settings.DefaultBladeSlice,
                 "Seconds for a Blade Slice (Quickstrike) charge to recharge."));
-            Settings.bladeSling = F(c.Bind("Acolyte", "Blade Sling Cooldown", 5.5f, "Seconds."));
-            Settings.javelin = F(c.Bind("Acolyte", "Javelin Cooldown", 5.5f, "Seconds."));
+            Settings.bladeSling = F(c.Bind("Acolyte", "Blade Sling Cooldown", Settings.DefaultBladeSling, "Seconds."));
+            Settings.javelin = F(c.Bind("Acolyte", "Javelin Cooldown", Settings.DefaultJavelin, "Seconds."));
 
-            Settings.sacrificeDamage = F(c.Bind("Sacrifice", "Damage", 500f, "Normal Sacrifice damage, percent."));
-            Settings.sacrificeCooldown = F(c.Bind("Sacrifice", "Cooldown", 7f,
+            Settings.sacrificeDamage = F(c.Bind("Sacrifice", "Damage", Settings.DefaultSacrificeDamage, "Normal Sacrifice damage, percent."));
+            Settings.sacrificeCooldown = F(c.Bind("Sacrifice", "Cooldown", Settings.DefaultSacrificeCooldown,
                 "Seconds per charge (shared by Sacrifice, the claw and the dash)."));
-            Settings.sacrificeCharges = FI(c.Bind("Sacrifice", "Charges", 2, "Sacrifice charges."));
-            Settings.sacrificeLifesteal = F(c.Bind("Sacrifice", "Healing", 10f,
+            Settings.sacrificeCharges = FI(c.Bind("Sacrifice", "Charges", Settings.DefaultSacrificeCharges, "Sacrifice charges."));
+            Settings.sacrificeLifesteal = F(c.Bind("Sacrifice", "Healing", Settings.DefaultSacrificeLifesteal,
                 "Percent of the damage Sacrifice's orbs deal that heals you."));
-            Settings.clawDamage = F(c.Bind("Sacrifice", "Claw Damage", 800f,
+            Settings.clawDamage = F(c.Bind("Sacrifice", "Claw Damage", Settings.DefaultClawDamage,
                 "Claw (Sacrifice during a jump Quickstrike) damage, percent."));
-            Settings.dashBurst = F(c.Bind("Sacrifice", "Dash Burst Damage", 1200f,
+            Settings.dashBurst = F(c.Bind("Sacrifice", "Dash Burst Damage", Settings.DefaultDashBurst,
                 "Dash (Sacrifice during a sprint Quickstrike) burst damage on one enemy, percent. Reduced by a twelfth per extra enemy, never below half."));
-            Settings.dashSlash = F(c.Bind("Sacrifice", "Dash Slash Damage", 40f,
+            Settings.dashSlash = F(c.Bind("Sacrifice", "Dash Slash Damage", Settings.DefaultDashSlash,
                 "Damage of each of the dash's quick slashes, percent."));
-            Settings.dashFinal = F(c.Bind("Sacrifice", "Dash Final Slash Damage", 440f,
+            Settings.dashFinal = F(c.Bind("Sacrifice", "Dash Final Slash Damage", Settings.DefaultDashFinal,
                 "Damage of the dash's last, heavy slash, percent."));
 
-            Settings.harvesterArmor = F(c.Bind("Anima Harvester", "Armor", 60f, "Anima Harvester base armour."));
-            Settings.torrential = F(c.Bind("Anima Harvester", "Torrential Slash Damage", 250f, "Percent."));
-            Settings.storm = F(c.Bind("Anima Harvester", "Soul Storm Damage", 200f, "Percent."));
-            Settings.stormReactivated = F(c.Bind("Anima Harvester", "Reactivated Soul Storm Damage", 500f, "Percent."));
-            Settings.litany = F(c.Bind("Anima Harvester", "Litany Duration", 12f,
+            Settings.harvesterArmor = F(c.Bind("Anima Harvester", "Armor", Settings.DefaultHarvesterArmor, "Anima Harvester base armour."));
+            Settings.torrential = F(c.Bind("Anima Harvester", "Torrential Slash Damage", Settings.DefaultTorrential, "Percent."));
+            Settings.storm = F(c.Bind("Anima Harvester", "Soul Storm Damage", Settings.DefaultStorm, "Percent."));
+            Settings.stormReactivated = F(c.Bind("Anima Harvester", "Reactivated Soul Storm Damage", Settings.DefaultStormReactivated, "Percent."));
+            Settings.litany = F(c.Bind("Anima Harvester", "Litany Duration", Settings.DefaultLitany,
                 "Seconds a full Litany (7 Convictions) lasts."));
-            Settings.harvesterRecovery = F(c.Bind("Anima Harvester", "Recoverable Health From Damage", 7.5f,
+            Settings.harvesterRecovery = F(c.Bind("Anima Harvester", "Recoverable Health From Damage", Settings.DefaultHarvesterRecovery,
                 "Percent of damage dealt in Anima Harvester returned as recoverable health (scaled by the Harvester's health ratio, as in vanilla)."));
 
-            Settings.pinkBrand = F(c.Bind("Harvester Brand", "Pink Brand Duration", 24f,
+            Settings.pinkBrand = F(c.Bind("Harvester Brand", "Pink Brand Duration", Settings.DefaultPinkBrand,
                 "Seconds the pink Brand lasts after leaving Anima Harvester (earned by staying in the form for half a full Litany). Gives the claw's haunt and the dash's slash spread."));
-            Settings.redBrand = F(c.Bind("Harvester Brand", "Red Brand Duration", 38f,
+            Settings.redBrand = F(c.Bind("Harvester Brand", "Red Brand Duration", Settings.DefaultRedBrand,
                 "Seconds the red Brand lasts after leaving Anima Harvester (earned by staying in the form for a full Litany). Gives the full N'kuhana's Opinion Sacrifice effects."));
-            Settings.pinkBrandSpeed = F(c.Bind("Harvester Brand", "Pink Brand Move Speed", 10f,
+            Settings.pinkBrandSpeed = F(c.Bind("Harvester Brand", "Pink Brand Move Speed", Settings.DefaultPinkBrandSpeed,
                 "Movement speed bonus of the pink Brand, percent."));
-            Settings.redBrandSpeed = F(c.Bind("Harvester Brand", "Red Brand Move Speed", 20f,
+            Settings.redBrandSpeed = F(c.Bind("Harvester Brand", "Red Brand Move Speed", Settings.DefaultRedBrandSpeed,
                 "Movement speed bonus of the red Brand, percent."));
-            Settings.pinkBrandRecovery = F(c.Bind("Harvester Brand", "Pink Brand Recoverable Health", 20f,
+            Settings.pinkBrandRecovery = F(c.Bind("Harvester Brand", "Pink Brand Recoverable Health", Settings.DefaultPinkBrandRecovery,
                 "Extra percent of damage taken that becomes recoverable health with the pink Brand (added to the passive's own: N'kuhana's Grace 40%, N'kuhana's Favor 0%)."));
-            Settings.redBrandRecovery = F(c.Bind("Harvester Brand", "Red Brand Recoverable Health", 40f,
+            Settings.redBrandRecovery = F(c.Bind("Harvester Brand", "Red Brand Recoverable Health", Settings.DefaultRedBrandRecovery,
                 "Extra percent of damage taken that becomes recoverable health with the red Brand (Grace 40% becomes 80%, Favor 0% becomes 40%)."));
-            Settings.pinkBrandLifesteal = F(c.Bind("Harvester Brand", "Pink Brand Lifesteal", 3.25f,
+            Settings.pinkBrandLifesteal = F(c.Bind("Harvester Brand", "Pink Brand Lifesteal", Settings.DefaultPinkBrandLifesteal,
                 "Extra percent of skill damage dealt healed from recoverable health with the pink Brand (added to the passive's own: N'kuhana's Grace 6.5%, N'kuhana's Favor 0%)."));
-            Settings.redBrandLifesteal = F(c.Bind("Harvester Brand", "Red Brand Lifesteal", 6.5f,
+            Settings.redBrandLifesteal = F(c.Bind("Harvester Brand", "Red Brand Lifesteal", Settings.DefaultRedBrandLifesteal,
                 "Extra percent of skill damage dealt healed from recoverable health with the red Brand (Grace 6.5% becomes 13%, Favor 0% becomes 6.5%)."));
         }
 
