@@ -514,29 +514,29 @@ namespace AcolyteAnimationTest
         public bool UtilityBuffered;
         public bool PrimaryBuffered;
         public bool PrimaryRefusalLogged;
-        public readonly UtilityFrames F;
+        public readonly UtilityFrames Frames;
         public UtilityInputs(UtilityFrames frames = null)
         {
-            F = frames ?? UtilityFrames.Sprint;
+            Frames = frames ?? UtilityFrames.Sprint;
         }
         public void Record(float t, bool special, bool utility, bool primary)
         {
             // A special pressed during the buffer counts as early, and any later press counts as
             // late.
-            if (F.Buffered(t)) { SacrificeEarly |= special; UtilityBuffered |= utility; PrimaryBuffered |= primary; }
+            if (Frames.Buffered(t)) { SacrificeEarly |= special; UtilityBuffered |= utility; PrimaryBuffered |= primary; }
             else SacrificeLate |= special;
         }
         public void RecordPresses(float t, bool jump, bool sprint)
         {
             // Presses between BufferEnd and Cancel are dropped, so only buffered presses or those
             // made once cancelling is open pick the follow-up.
-            if (F.Buffered(t) || t >= F.Cancel) { Jump |= jump; Sprint |= sprint; }
+            if (Frames.Buffered(t) || t >= Frames.Cancel) { Jump |= jump; Sprint |= sprint; }
         }
         /// <summary>
         /// Open only in [EarlySacrificeCancel, Cancel), which for Sprint is frames 22 to 31, and
         /// only once per attempt.
         /// </summary>
-        public bool EarlySacrificeDue(float t) { return SacrificeEarly && !EarlyTried && t >= F.EarlySacrificeCancel && t < F.Cancel; }
+        public bool EarlySacrificeDue(float t) { return SacrificeEarly && !EarlyTried && t >= Frames.EarlySacrificeCancel && t < Frames.Cancel; }
         public UtilityCancel Choose(
             float t,
             bool utilityHeld, bool utilityReady,
@@ -544,8 +544,8 @@ namespace AcolyteAnimationTest
             bool invert)
         {
             // Priority runs sacrifice, then a strike combo, then utility, then primary. Nothing
-            // can cancel before F.Cancel.
-            if (t < F.Cancel) return UtilityCancel.None;
+            // can cancel before Frames.Cancel.
+            if (t < Frames.Cancel) return UtilityCancel.None;
             bool sacrifice = SacrificeLate && !LateTried || SacrificeEarly && !EarlyTried;
             if (sacrifice) return UtilityCancel.Sacrifice;
             // invert swaps which held mobility key maps to JumpStrike and which to SprintStrike.
