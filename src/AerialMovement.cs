@@ -83,9 +83,10 @@ namespace AcolyteAnimationTest
         }
 
         /// <summary>
-        /// Once the swipe has ended, hops once and releases the gravity hold.
+        /// Once the age reaches hopAt, the end of the startup hold, hops once and releases the
+        /// gravity hold.
         /// </summary>
-        public void Tick(float age, float swipeEnd)
+        public void Tick(float age, float hopAt)
         {
             if (disposed)
             {
@@ -102,7 +103,7 @@ namespace AcolyteAnimationTest
                 // An unusable age waits instead of hopping.
                 return;
             }
-            if (age < swipeEnd)
+            if (age < hopAt)
             {
                 return;
             }

@@ -44,7 +44,7 @@ namespace AcolyteAnimationTest
             if (disposed) return;
             // Tick and Draw both recompute Active, so the latest call decides it.
             Active = Timing.Active(playbackProgress);
-            movement.Tick(playbackProgress, 0.55932206f);
+            movement.Tick(playbackProgress, Timing.Start);
             detection.Sample(body, geometry, Origin, orientation, Active, onDetected);
         }
 
