@@ -456,14 +456,14 @@ namespace AcolyteRebalance
                     int count = FavorEquivalentCount(amount, body) + 1;
                     float remainder;
                     carry.TryGetValue(body, out remainder);
-                    remainder += count * 0.5f;
+                    remainder += count * Fraction;
                     int whole = Mathf.FloorToInt(remainder);
                     carry[body] = remainder - whole;
                     for (int slot = whole - 1; slot >= 0; slot--)
                     {
                         // Slot k is remapped as 2k over 0–100 onto the min–max duration, so slot 0
                         // gets the shortest duration. Slots are added from the highest down.
-                        float duration = Util.Remap(slot / 0.5f, 0f, 100f, ConvertHealingToAttackSpeedBehavior.minBuffDuration, ConvertHealingToAttackSpeedBehavior.maxBuffDuration);
+                        float duration = Util.Remap(slot / Fraction, 0f, 100f, ConvertHealingToAttackSpeedBehavior.minBuffDuration, ConvertHealingToAttackSpeedBehavior.maxBuffDuration);
                         body.AddTimedBuff(Buff, duration);
                     }
                 }
@@ -481,12 +481,12 @@ namespace AcolyteRebalance
             for (int index = 0; index < bodies.Count; index++)
             {
                 CharacterBody body = bodies[index];
-                if (!(bool)body || !Plugin.IsAcolyteBody(body)) continue;
+                if (!body || !Plugin.IsAcolyteBody(body)) continue;
                 int current;
                 baseStacks.TryGetValue(body, out current);
                 // Steady regeneration gives untimed stacks: regen × 2.5 is treated as a heal, then
                 // halved and floored.
-                int target = IsGrace(body) ? Mathf.FloorToInt(FavorEquivalentCount(body.regen * 2.5f, body) * 0.5f) : 0;
+                int target = IsGrace(body) ? Mathf.FloorToInt(FavorEquivalentCount(body.regen * 2.5f, body) * Fraction) : 0;
                 for (; current < target; current++) body.AddBuff(Buff);
                 // baseStacks counts only the untimed stacks this method added, so removal stops at
                 // that count. It also stops once the buff count reaches 0.
@@ -503,7 +503,7 @@ namespace AcolyteRebalance
             List<CharacterBody> dead = null;
             // The bool conversion is Unity's destroyed-object check, so entries for destroyed
             // bodies are removed.
-            foreach (CharacterBody body in dictionary.Keys) if (!(bool)body) (dead ?? (dead = new List<CharacterBody>())).Add(body);
+            foreach (CharacterBody body in dictionary.Keys) if (!body) (dead ?? (dead = new List<CharacterBody>())).Add(body);
             if (dead != null) foreach (CharacterBody body in dead) dictionary.Remove(body);
         }
 
